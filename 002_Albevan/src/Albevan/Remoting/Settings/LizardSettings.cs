@@ -1,0 +1,9 @@
+namespace Albevan.Remoting.Settings {
+    /// <summary>
+    /// Holds remoting settings; currently it has no members.
+    /// </summary>
+    class LizardSettings {
+
+        public LizardSettings() { }
+    }
+}
