@@ -80,9 +80,9 @@ namespace LizardTFx64Registry
 		
 		static void TestForTortoiseOverlays(string[] args)
 		{
-			// GetValue returns null only when the key itself is absent, so an existing key without
-			// a default value still gets the "" fallback and exits 0.
-			Environment.ExitCode = (Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\TortoiseOverlays", "", "") == null) ? 1 : 0;
+			// OpenSubKey returns null only when the key itself is absent, so an existing key
+			// without a default value still exits 0.
+			Environment.ExitCode = (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\TortoiseOverlays") == null) ? 1 : 0;
 		}
 	}
 }
