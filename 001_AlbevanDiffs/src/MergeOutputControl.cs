@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using AlbevanDiff;
-using AlbevanInterfaces;
 using Scintilla;
 using Scintilla.Configuration;
-using Scintilla.Forms;
-using Microsoft.TeamFoundation.VersionControl.Client;
 
 namespace Albevan.Diffs
 {

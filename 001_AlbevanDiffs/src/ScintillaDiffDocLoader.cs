@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Scintilla.Enums;
-using VSDiff;
 
 namespace Albevan.Diffs
 {
