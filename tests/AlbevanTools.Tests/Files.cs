@@ -20,6 +20,7 @@ namespace AlbevanTools.Tests
         public static string Write(string folder, string name, params string[] lines)
         {
             string path = Path.Combine(folder, name);
+            Directory.CreateDirectory(folder);
             File.WriteAllText(path, lines.Length == 0 ? string.Empty : string.Join("\n", lines) + "\n");
             return path;
         }

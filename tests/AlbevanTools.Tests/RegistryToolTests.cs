@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
@@ -13,7 +12,7 @@ namespace AlbevanTools.Tests
 
         static int Run(params string[] args)
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LizardTFx64Registry.exe");
+            string exe = Path.Combine(Path.GetDirectoryName(typeof(RegistryToolTests).Assembly.Location), "LizardTFx64Registry.exe");
             var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args)) { UseShellExecute = false };
             using (Process p = Process.Start(psi))
             {

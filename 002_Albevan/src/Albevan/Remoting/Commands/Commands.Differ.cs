@@ -10,6 +10,7 @@ using Albevan.Remoting.RemoteEvents;
 using TreeNode=System.Windows.Forms.TreeNode;
 using Albevan.Remoting.TeamFoundation;
 using Albevan.Remoting.TFAccess;
+using Albevan.MonitorLizard.TFAccess;
 using System.Xml;
 
 namespace Albevan.Remoting.Commands

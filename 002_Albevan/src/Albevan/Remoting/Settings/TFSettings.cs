@@ -43,17 +43,17 @@ namespace Albevan.Remoting.Settings
         #region .Ctor...
 
         /// <summary>
-        /// Lists set here do not exist until a setter runs. The Is*Included checks need the
-        /// IncludedDrives, Excludedfolders and Excludedfiles setters to have been called.
+        /// The defaults go through the setters, so the lists the Is*Included checks read exist
+        /// from the start.
         /// </summary>
         public TFSettings()
         {
             // These are the default settings
             tempPath = System.Environment.GetEnvironmentVariable("Temp");
-            includedDrives = "C";
-            excludedfolders = "bin obj Debug Release x86 x64";
-            excludedfiles = "exe dll ncb pdb suo";
             albevanMetaFolderName = "_albevan";
+            this.IncludedDrives = "C";
+            this.Excludedfolders = "bin obj Debug Release x86 x64";
+            this.Excludedfiles = "exe dll ncb pdb suo";
             // Notepad++ is preferred, in the 32-bit and then the 64-bit location, with system
             // Notepad as the fallback. editTool stays null if none of these exist.
             if (File.Exists(@"C:\Program Files (x86)\Notepad++\Notepad++.exe"))
@@ -136,17 +136,17 @@ namespace Albevan.Remoting.Settings
         public virtual string AlbevanMetaFolderName
         {
             get { return albevanMetaFolderName; }
-            // Keeps the meta folder name in the exclusion list. The old name is removed and the
-            // new one added, but only once the list exists.
+            // Keeps the meta folder name, upper-cased like the other entries, in the exclusion
+            // list. The old name is removed and the new one added, but only once the list exists.
             set 
             {
-                if (excludedfoldersList != null && excludedfoldersList.Contains(albevanMetaFolderName))
-                    excludedfoldersList.Remove(albevanMetaFolderName);
+                if (excludedfoldersList != null && excludedfoldersList.Contains(albevanMetaFolderName.ToUpper()))
+                    excludedfoldersList.Remove(albevanMetaFolderName.ToUpper());
 
                 albevanMetaFolderName = value;
 
-                if (excludedfoldersList != null && !excludedfoldersList.Contains(albevanMetaFolderName))
-                    excludedfoldersList.Add(albevanMetaFolderName);
+                if (excludedfoldersList != null && !excludedfoldersList.Contains(albevanMetaFolderName.ToUpper()))
+                    excludedfoldersList.Add(albevanMetaFolderName.ToUpper());
             }
         }
 
@@ -171,9 +171,8 @@ namespace Albevan.Remoting.Settings
             {
                 excludedfolders = value;
                 this.excludedfoldersList = new List<string>(excludedfolders.ToUpper().Split(' '));
-                // Adds the meta folder name as it is, not upper-cased, while other entries are
-                // upper-cased. Lookups compare upper-case names.
-                excludedfoldersList.Add(albevanMetaFolderName);
+                // Adds the meta folder name; lookups compare upper-case names.
+                excludedfoldersList.Add(albevanMetaFolderName.ToUpper());
             }
         }
 
@@ -183,8 +182,8 @@ namespace Albevan.Remoting.Settings
             set 
             {
                 excludedfiles = value;
-                // Entries have no leading dot, while Path.GetExtension returns one, as in ".EXE".
-                // A plain "exe" entry therefore does not match here.
+                // Entries have no leading dot, while Path.GetExtension returns one, as in ".EXE";
+                // the checks drop that dot before they look an extension up.
                 this.excludedfilesList = new List<string>(excludedfiles.ToUpper().Split(' ')); 
             }
         }
@@ -194,7 +193,7 @@ namespace Albevan.Remoting.Settings
             // Make sure that an item path is included according to the specifications
             if (!includedDrivesList.Contains(path.Substring(0, 1).ToUpper()))
                 return false;
-            if (excludedfilesList.Contains(Path.GetExtension(path).Trim().ToUpper()))
+            if (excludedfilesList.Contains(Path.GetExtension(path).Trim().TrimStart('.').ToUpper()))
                 return false;
             return true;
         }
@@ -219,7 +218,7 @@ namespace Albevan.Remoting.Settings
             if (excludedfoldersList.Contains(Path.GetFileName(directoryName).ToUpper()))
                 return false;
 
-            if (excludedfilesList.Contains(Path.GetExtension(path).ToUpper().Trim()))
+            if (excludedfilesList.Contains(Path.GetExtension(path).ToUpper().Trim().TrimStart('.')))
                 return false;
 
             // Checks every folder level, so an excluded name anywhere in the path excludes the

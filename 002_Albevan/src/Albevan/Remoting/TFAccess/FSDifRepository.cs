@@ -1,4 +1,5 @@
 using Albevan.Remoting.Settings;
+using Albevan.MonitorLizard.TFAccess;
 using System.Collections.Generic;
 using System.IO;
 
@@ -25,14 +26,14 @@ namespace Albevan.Remoting.TFAccess
 
         /// <summary>
         /// Runs lazily as an iterator, so a missing folder throws DirectoryNotFoundException only
-        /// when enumeration starts, not at this call. Files come before subfolders, and Unspecified
-        /// returns both.
+        /// when enumeration starts, not at this call. Files come before subfolders, and Any returns
+        /// both.
         /// </summary>
         public IEnumerable<string> GetFolderItems(string path, DifItemType itemType)
         {
             if (FolderExists(path))
             {
-                if (itemType == DifItemType.Unspecified || itemType == DifItemType.File)
+                if (itemType == DifItemType.Any || itemType == DifItemType.File)
                 {
                     foreach (string filePath in Directory.GetFiles(path))
                     {
@@ -40,7 +41,7 @@ namespace Albevan.Remoting.TFAccess
                     }
                 }
 
-                if (itemType == DifItemType.Unspecified || itemType == DifItemType.Folder)
+                if (itemType == DifItemType.Any || itemType == DifItemType.Folder)
                 {
                     foreach (string directory in Directory.GetDirectories(path))
                     {
