@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 
 namespace Albevan.Diffs
@@ -13,12 +14,18 @@ namespace Albevan.Diffs
             "AlbevanDiffs <left> <right>\t\tside by side\n" +
             "AlbevanDiffs /inline <left> <right>\tinline\n" +
             "AlbevanDiffs /blame <blamefile>\t\tblame\n" +
-            "AlbevanDiffs <local> <base> <server>\tthree-way";
+            "AlbevanDiffs <local> <base> <server>\tthree-way\n" +
+            "AlbevanDiffs <local> <base> <server> <merged>\tmerge";
 
         private ToolStrip tsMain;
         private ToolStripButton tsbPrevious;
         private ToolStripButton tsbNext;
+        private ToolStripButton tsbSave;
         private TwoWayDiffControl twoWayDiff;
+        private Splitter splitter1;
+        private MergeOutputControl mergeOutput;
+        private StatusStrip ssMerge;
+        private ToolStripStatusLabel tslCounts;
         private string[] args;
 
         /// <summary>
@@ -45,15 +52,22 @@ namespace Albevan.Diffs
             this.tsMain = new System.Windows.Forms.ToolStrip();
             this.tsbPrevious = new System.Windows.Forms.ToolStripButton();
             this.tsbNext = new System.Windows.Forms.ToolStripButton();
+            this.tsbSave = new System.Windows.Forms.ToolStripButton();
             this.twoWayDiff = new Albevan.Diffs.TwoWayDiffControl();
+            this.splitter1 = new System.Windows.Forms.Splitter();
+            this.mergeOutput = new Albevan.Diffs.MergeOutputControl();
+            this.ssMerge = new System.Windows.Forms.StatusStrip();
+            this.tslCounts = new System.Windows.Forms.ToolStripStatusLabel();
             this.tsMain.SuspendLayout();
+            this.ssMerge.SuspendLayout();
             this.SuspendLayout();
             // 
             // tsMain
             // 
             this.tsMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.tsbPrevious,
-            this.tsbNext});
+            this.tsbNext,
+            this.tsbSave});
             this.tsMain.Location = new System.Drawing.Point(0, 0);
             this.tsMain.Name = "tsMain";
             this.tsMain.TabIndex = 0;
@@ -72,21 +86,60 @@ namespace Albevan.Diffs
             this.tsbNext.Text = "Next";
             this.tsbNext.Click += new System.EventHandler(this.tsbNext_Click);
             // 
+            // tsbSave
+            // 
+            this.tsbSave.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.tsbSave.Name = "tsbSave";
+            this.tsbSave.Text = "Save";
+            this.tsbSave.Visible = false;
+            this.tsbSave.Click += new System.EventHandler(this.tsbSave_Click);
+            // 
             // twoWayDiff
             // 
             this.twoWayDiff.Dock = System.Windows.Forms.DockStyle.Fill;
             this.twoWayDiff.Name = "twoWayDiff";
             this.twoWayDiff.TabIndex = 1;
             // 
+            // splitter1
+            // 
+            this.splitter1.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.splitter1.Name = "splitter1";
+            this.splitter1.Visible = false;
+            // 
+            // mergeOutput
+            // 
+            this.mergeOutput.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.mergeOutput.Height = 250;
+            this.mergeOutput.Name = "mergeOutput";
+            this.mergeOutput.TabIndex = 2;
+            this.mergeOutput.Visible = false;
+            this.mergeOutput.ChangeRegionListBuilt += new System.EventHandler(this.mergeOutput_ChangeRegionListBuilt);
+            // 
+            // ssMerge
+            // 
+            this.ssMerge.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.tslCounts});
+            this.ssMerge.Name = "ssMerge";
+            this.ssMerge.Visible = false;
+            // 
+            // tslCounts
+            // 
+            this.tslCounts.Name = "tslCounts";
+            // 
             // DifForm
             // 
             this.ClientSize = new System.Drawing.Size(900, 600);
             this.Controls.Add(this.twoWayDiff);
+            this.Controls.Add(this.splitter1);
+            this.Controls.Add(this.mergeOutput);
             this.Controls.Add(this.tsMain);
+            this.Controls.Add(this.ssMerge);
             this.Name = "DifForm";
             this.Text = "Albevan Diffs";
             this.tsMain.ResumeLayout(false);
             this.tsMain.PerformLayout();
+            this.ssMerge.ResumeLayout(false);
+            this.ssMerge.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
         }
@@ -110,6 +163,14 @@ namespace Albevan.Diffs
             }
             else if (this.args.Length == 3)
                 this.twoWayDiff.ShowDiff3(this.args[0], this.args[1], this.args[2], -1, false, false);
+            else if (this.args.Length == 4)
+            {
+                this.splitter1.Visible = this.mergeOutput.Visible = this.ssMerge.Visible = this.tsbSave.Visible = true;
+                Diff3Results results = this.twoWayDiff.ShowDiff3(this.args[0], this.args[1], this.args[2], -1, true, false);
+                Diff3NoBaseDocument output = new Diff3NoBaseDocument(this.args[0]);
+                output.SetDiff3MergeOutput(results);
+                this.mergeOutput.ShowOutput(output, results);
+            }
             else
             {
                 MessageBox.Show(Usage, this.Text);
@@ -117,14 +178,35 @@ namespace Albevan.Diffs
             }
         }
 
+        /// <summary>
+        /// With a merge output shown, Previous and Next move through its changes.
+        /// </summary>
         private void tsbPrevious_Click(object sender, EventArgs e)
         {
-            this.twoWayDiff.Previous();
+            if (this.mergeOutput.Visible)
+                this.mergeOutput.Previous();
+            else
+                this.twoWayDiff.Previous();
         }
 
         private void tsbNext_Click(object sender, EventArgs e)
         {
-            this.twoWayDiff.Next();
+            if (this.mergeOutput.Visible)
+                this.mergeOutput.Next();
+            else
+                this.twoWayDiff.Next();
+        }
+
+        private void tsbSave_Click(object sender, EventArgs e)
+        {
+            File.WriteAllText(this.args[3], this.mergeOutput.Text);
+        }
+
+        private void mergeOutput_ChangeRegionListBuilt(object sender, EventArgs e)
+        {
+            this.tslCounts.Text = string.Format("Conflicts: {0}   Merges: {1}   Resolutions: {2}   Undone merges: {3}",
+                this.mergeOutput.NumberOfConflicts, this.mergeOutput.NumberOfMerges,
+                this.mergeOutput.NumberOfResolutions, this.mergeOutput.NumberOfUndoneMerges);
         }
     }
 }

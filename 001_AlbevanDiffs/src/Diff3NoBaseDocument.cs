@@ -841,5 +841,66 @@ namespace Albevan.Diffs
             }
         }
 
+        /// <summary>
+        /// Builds the merge output from the local lines, in the line states MergeOutputControl
+        /// resolves and undoes. Changes made only locally, or alike on both sides, stay as they
+        /// are. A change made only on the server replaces the local lines as MergedOkay, each line
+        /// keeping the lines it replaced; where the server has no lines, the lines bordering the
+        /// gap carry the mark and the replaced lines. Where all three differ, their lines come
+        /// first and then yours, with a placeholder line for a side that has none.
+        /// </summary>
+        public void SetDiff3MergeOutput(Diff3Results results)
+        {
+            // The net number of lines added so far, between local line numbers and indexes.
+            int offset = 0;
+
+            foreach (Diff3Results.Diff3Hunk hunk in results.Hunks)
+            {
+                if (hunk.HunkType != Diff3Results.Diff3HunkType.ServerDiff && hunk.HunkType != Diff3Results.Diff3HunkType.AllDiff)
+                    continue;
+
+                // An add range names the line after which the change goes, so it starts one line
+                // further down and replaces nothing.
+                int start = hunk.LocalRange.From - (hunk.LocalRange.RangeType == Diff3Results.RangeType.Add ? 0 : 1) + offset;
+                List<string> replaced = Lines.GetRange(start, hunk.LocalRange.LineCount).ConvertAll(line => line.Text);
+                Lines.RemoveRange(start, replaced.Count);
+
+                List<Line> output = new List<Line>();
+                if (hunk.HunkType == Diff3Results.Diff3HunkType.ServerDiff)
+                {
+                    foreach (string text in hunk.ServerLines)
+                    {
+                        Line merged = new Line(LineState.MergedOkay, text);
+                        merged.DeletedLines.Here = replaced;
+                        output.Add(merged);
+                    }
+                    if (output.Count == 0 && start > 0)
+                    {
+                        Lines[start - 1].StateBelow = LineState.MergedOkay;
+                        Lines[start - 1].DeletedLines.Below = replaced;
+                    }
+                    if (output.Count == 0 && start < Lines.Count)
+                    {
+                        Lines[start].StateAbove = LineState.MergedOkay;
+                        Lines[start].DeletedLines.Above = replaced;
+                    }
+                }
+                else
+                {
+                    foreach (string text in hunk.ServerLines)
+                        output.Add(new Line(LineState.MergeTheirs, text));
+                    if (hunk.ServerLines.Count == 0)
+                        output.Add(new Line(LineState.MergeNoLinesTheirs, "<<Deleted Range>>"));
+                    foreach (string text in replaced)
+                        output.Add(new Line(LineState.MergeYours, text));
+                    if (replaced.Count == 0)
+                        output.Add(new Line(LineState.MergeNoLinesYours, "<<No Context Lines>>"));
+                }
+
+                Lines.InsertRange(start, output);
+                offset += output.Count - replaced.Count;
+            }
+        }
+
     }
 }

@@ -592,8 +592,8 @@ namespace Albevan.Diffs
                     }
                     if (conflictRegion.TheirLines.Count == 0)
                     {
-                        SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
-                        SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
+                        SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start + offset - 1], conflictRegion);
+                        SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start + offset], conflictRegion);
                     }
                 }
 
@@ -639,8 +639,8 @@ namespace Albevan.Diffs
                     }
                     if (conflictRegion.YourLines.Count == 0)
                     {
-                        SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
-                        SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
+                        SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start + offset - 1], conflictRegion);
+                        SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start + offset], conflictRegion);
                     }
                 }
 
@@ -831,7 +831,7 @@ namespace Albevan.Diffs
                         linesDeleted = diffDocument.Lines[region.Start].DeletedLines.Above;
                 }
 
-                for (int i = 0; i < linesDeleted.Count; i++)
+                for (int i = linesDeleted.Count - 1; i >= 0; i--)
                 {
                     Line mergeIdentifier = new Line(LineState.MergeUndone, linesDeleted[i]);
                     // Each restored line keeps the merged text in DeletedLines.Here.
@@ -904,7 +904,7 @@ namespace Albevan.Diffs
                         linesDeleted = diffDocument.Lines[region.Start].DeletedLines.Above;
                 }
 
-                for (int i = 0; i < linesDeleted.Count; i++)
+                for (int i = linesDeleted.Count - 1; i >= 0; i--)
                 {
                     Line mergeIdentifier = new Line(LineState.MergedOkay, linesDeleted[i]);
                     mergeIdentifier.DeletedLines.Here = region.MergedText;
