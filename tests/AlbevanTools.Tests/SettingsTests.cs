@@ -82,6 +82,7 @@ namespace AlbevanTools.Tests
         [Fact]
         public void PersistableHashtable_LoadsWhatWasSaved()
         {
+            TestConfig.Ensure();
             PersistableHashtable saved = new PersistableHashtable();
             saved["test key"] = "test value";
             saved.Save();
