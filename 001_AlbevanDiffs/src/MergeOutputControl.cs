@@ -105,8 +105,6 @@ namespace Albevan.Diffs
 
             while (x < lines.Count)
             {
-                bool foundLine = false;
-
                 //Start building a change region with the startLine x
                 if (lines[x].State != LineState.None) 
                 {
@@ -134,7 +132,6 @@ namespace Albevan.Diffs
                         if (lines[x].State == LineState.MergeUndone)
                             resolveUnMerged.Add(lines[x].Text);
                         x++;
-                        foundLine = true;
                     }
                     ChangeRegion diffBlock;
                     // One MergeTheirs or MergeYours line makes the whole run a conflict, whatever
@@ -168,7 +165,9 @@ namespace Albevan.Diffs
                 }
                 //Check for a next line
                 if (x >= lines.Count) break;
-                // StateBelow marks a change that left no lines between line x and line x + 1.
+                // StateBelow marks a change that left no lines between line x and line x + 1, and
+                // StateAbove one between line x - 1 and line x. Both flags of line x are read, so a
+                // line between two gaps gives a region for each.
                 if (lines[x].StateBelow != LineState.None)
                 {
                     ChangeRegionState state = ChangeRegionState.None;
@@ -194,8 +193,6 @@ namespace Albevan.Diffs
                     ChangeRegion diffBlock = new ChangeRegion(x, x + 1, new List<string>(), lines[x].DeletedLines.Below,
                         state, ChangeRegionLocation.Below);
                     changeRegions.Add(diffBlock);
-                    x++;
-                    foundLine = true;
                 }
                 if (x < lines.Count && lines[x].StateAbove != LineState.None)
                 {
@@ -218,11 +215,8 @@ namespace Albevan.Diffs
                     ChangeRegion diffBlock = new ChangeRegion(x, x + 1, new List<string>(), lines[x].DeletedLines.Above,
                         state, ChangeRegionLocation.Above);
                     changeRegions.Add(diffBlock);
-                    x++;
-                    foundLine = true;
                 }
-                // Lines with no state and no gap flags are stepped over one at a time.
-                if (!foundLine) x++;
+                x++;
 
             }
             // Turns off the editor's built-in context menu so only the menus built on right click
@@ -858,7 +852,8 @@ namespace Albevan.Diffs
                     // are cleared.
                     if (region.Location == ChangeRegionLocation.Above)
                     {
-                        diffDocument.Lines[region.Start - 1].StateBelow = LineState.None;
+                        // A gap above the first line has no line above it.
+                        if (region.Start > 0) diffDocument.Lines[region.Start - 1].StateBelow = LineState.None;
                         diffDocument.Lines[region.Start + linesDeleted.Count].StateAbove = LineState.None;
                     }
                     if (region.Location == ChangeRegionLocation.Below)

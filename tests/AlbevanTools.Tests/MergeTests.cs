@@ -53,7 +53,11 @@ namespace AlbevanTools.Tests
         /// </summary>
         static void InDifForm(Action<DifForm, MergeOutputControl> act)
         {
-            string[] f = Files3();
+            InDifForm(Files3(), act);
+        }
+
+        static void InDifForm(string[] f, Action<DifForm, MergeOutputControl> act)
+        {
             Files.Ui(delegate
             {
                 using (DifForm form = new DifForm(new[] { "AlbevanDiffs.exe", f[0], f[1], f[2], f[3] }))
@@ -144,6 +148,35 @@ namespace AlbevanTools.Tests
                 Files.Field<ToolStripButton>(form, "tsbSave").PerformClick();
                 Assert.Equal(control.Text, File.ReadAllText(Files.Field<string[]>(form, "args")[3]));
                 Assert.EndsWith("k\nLl\nm", control.Text);
+            });
+        }
+
+        /// <summary>
+        /// Local is the same as base, so both server deletions merge, and one line borders both
+        /// gaps.
+        /// </summary>
+        [Theory]
+        [InlineData("a b c d e", "a c e", 1, "undoMergeBelowToolStripMenuItem", "a c d e")]
+        [InlineData("a b c d", "b d", 0, "undoMergeAboveToolStripMenuItem", "a b d")]
+        public void ALineBetweenTwoMergedDeletions_UndoesTheChosenOne(string local, string server, int line, string menuItem, string undone)
+        {
+            string folder = Files.Folder();
+            string[] f = {
+                Files.Write(folder, "local", local.Split(' ')),
+                Files.Write(folder, "base", local.Split(' ')),
+                Files.Write(folder, "server", server.Split(' ')),
+                Path.Combine(folder, "merged")
+            };
+            InDifForm(f, (form, control) =>
+            {
+                ToolStripStatusLabel counts = Files.Field<ToolStripStatusLabel>(form, "tslCounts");
+                Assert.Contains("Merges: 2 ", counts.Text);
+
+                Choose(control, line, menuItem);
+
+                Assert.Equal(undone.Replace(' ', '\n'), control.Text);
+                Assert.Contains("Merges: 1 ", counts.Text);
+                Assert.EndsWith("Undone merges: 1", counts.Text);
             });
         }
     }
