@@ -194,7 +194,7 @@ namespace Albevan.Diffs
                         state, ChangeRegionLocation.Below);
                     changeRegions.Add(diffBlock);
                 }
-                if (x < lines.Count && lines[x].StateAbove != LineState.None)
+                if (lines[x].StateAbove != LineState.None)
                 {
                     ChangeRegionState state = ChangeRegionState.None;
                     switch (lines[x].StateAbove)
