@@ -372,10 +372,10 @@ namespace Albevan.Diffs
                 if (conflictRegion.YourLines.Count == 0)
                 {
                     // With nothing kept, the resolution is recorded as a gap between the line
-                    // before the removed range and the line that now follows it. This indexes
-                    // Start - 1 and Start, so a line must exist on each side of the removed range.
-                    SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
-                    SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
+                    // before the removed range and the line that now follows it. Where the range
+                    // was at the first or last line, only the line on the other side is marked.
+                    if (conflictRegion.Start > 0) SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
+                    if (conflictRegion.Start < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
                 }
 
                 ScintillaDiffDocLoader.ShowMergedOutput(sciOutput, diffDocument);
@@ -417,8 +417,8 @@ namespace Albevan.Diffs
                 }
                 if (conflictRegion.TheirLines.Count == 0)
                 {
-                    SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
-                    SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
+                    if (conflictRegion.Start > 0) SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
+                    if (conflictRegion.Start < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
                 }
                 ScintillaDiffDocLoader.ShowMergedOutput(sciOutput, diffDocument);
                 sciOutput.LineScroll(0, currLine);
@@ -538,8 +538,8 @@ namespace Albevan.Diffs
                 {
                     diffDocument.Lines.RemoveAt(conflictRegion.Start);
                 }
-                SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
-                SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
+                if (conflictRegion.Start > 0) SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
+                if (conflictRegion.Start < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
 
                 ScintillaDiffDocLoader.ShowMergedOutput(sciOutput, diffDocument);
                 sciOutput.LineScroll(0, currLine);
@@ -586,8 +586,8 @@ namespace Albevan.Diffs
                     }
                     if (conflictRegion.TheirLines.Count == 0)
                     {
-                        SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start + offset - 1], conflictRegion);
-                        SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start + offset], conflictRegion);
+                        if (conflictRegion.Start + offset > 0) SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start + offset - 1], conflictRegion);
+                        if (conflictRegion.Start + offset < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start + offset], conflictRegion);
                     }
                 }
 
@@ -633,8 +633,8 @@ namespace Albevan.Diffs
                     }
                     if (conflictRegion.YourLines.Count == 0)
                     {
-                        SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start + offset - 1], conflictRegion);
-                        SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start + offset], conflictRegion);
+                        if (conflictRegion.Start + offset > 0) SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start + offset - 1], conflictRegion);
+                        if (conflictRegion.Start + offset < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start + offset], conflictRegion);
                     }
                 }
 
@@ -739,16 +739,18 @@ namespace Albevan.Diffs
                 }                
 
                 // The conflict lines now fill the gap, so the gap flags on the bordering lines are
-                // cleared and the rebuild no longer reports a gap there.
+                // cleared and the rebuild no longer reports a gap there. Each side was put back as
+                // its lines or one placeholder line.
+                int restored = Math.Max(1, linesTheirs.Count) + Math.Max(1, linesYours.Count);
                 if (curChangeRegion.Location == ChangeRegionLocation.Above)
                 {
-                    diffDocument.Lines[region.Start - 1].StateBelow = LineState.None;
-                    diffDocument.Lines[region.Start + linesTheirs.Count + linesYours.Count + 1].StateAbove = LineState.None;
+                    if (region.Start > 0) diffDocument.Lines[region.Start - 1].StateBelow = LineState.None;
+                    diffDocument.Lines[region.Start + restored].StateAbove = LineState.None;
                 }
                 if (curChangeRegion.Location == ChangeRegionLocation.Below)
                 {
                     diffDocument.Lines[region.Start].StateBelow = LineState.None;
-                    diffDocument.Lines[region.Start + linesTheirs.Count + linesYours.Count + 1].StateAbove = LineState.None;
+                    if (region.Start + restored + 1 < diffDocument.Lines.Count) diffDocument.Lines[region.Start + restored + 1].StateAbove = LineState.None;
                 }
 
                 ScintillaDiffDocLoader.ShowMergedOutput(sciOutput, diffDocument);
@@ -834,17 +836,23 @@ namespace Albevan.Diffs
                     mergeIdentifier.DeletedLines.Here = region.MergedText;
                     diffDocument.Lines.Insert(region.Start + (region.MergedText.Count == 0 && region.Location != ChangeRegionLocation.Above ? 1 : 0), mergeIdentifier);
                 }
-                // With no lines to restore, the undone merge becomes a gap again. Both bordering
+                // With no lines to restore, the undone merge becomes a gap again. The bordering
                 // lines are flagged MergeUndone and keep the merged text so RedoMerge can reinsert
-                // it. This indexes Start - 1, so a line must exist above the region.
+                // it. At the first or last line only the line on the other side is flagged.
                 if (linesDeleted.Count == 0)
                 {
-                    Line aboveLine = diffDocument.Lines[region.Start - 1];
-                    aboveLine.StateBelow = LineState.MergeUndone;
-                    aboveLine.DeletedLines.Below = region.MergedText;
-                    Line belowLine = diffDocument.Lines[region.Start];
-                    belowLine.StateAbove = LineState.MergeUndone;
-                    belowLine.DeletedLines.Above = region.MergedText;
+                    if (region.Start > 0)
+                    {
+                        Line aboveLine = diffDocument.Lines[region.Start - 1];
+                        aboveLine.StateBelow = LineState.MergeUndone;
+                        aboveLine.DeletedLines.Below = region.MergedText;
+                    }
+                    if (region.Start < diffDocument.Lines.Count)
+                    {
+                        Line belowLine = diffDocument.Lines[region.Start];
+                        belowLine.StateAbove = LineState.MergeUndone;
+                        belowLine.DeletedLines.Above = region.MergedText;
+                    }
                 }
                 else
                 {
@@ -859,7 +867,7 @@ namespace Albevan.Diffs
                     if (region.Location == ChangeRegionLocation.Below)
                     {
                         diffDocument.Lines[region.Start].StateBelow = LineState.None;
-                        diffDocument.Lines[region.Start + linesDeleted.Count + 1].StateAbove = LineState.None;
+                        if (region.Start + linesDeleted.Count + 1 < diffDocument.Lines.Count) diffDocument.Lines[region.Start + linesDeleted.Count + 1].StateAbove = LineState.None;
                     }
                 }
                 ScintillaDiffDocLoader.ShowMergedOutput(sciOutput, diffDocument);
@@ -906,24 +914,23 @@ namespace Albevan.Diffs
                     diffDocument.Lines.Insert(region.Start + (region.MergedText.Count == 0 && region.Location != ChangeRegionLocation.Above ? 1 : 0), mergeIdentifier);
                 }
                 // With nothing to reinsert, the merge becomes a gap again, flagged MergedOkay on
-                // both bordering lines.
+                // the bordering lines that exist.
                 if (linesDeleted.Count == 0)
                 {
-                    Line aboveLine = diffDocument.Lines[region.Start - 1];
-                    diffDocument.Lines[region.Start - 1].StateBelow = LineState.MergedOkay;
-                    diffDocument.Lines[region.Start].StateAbove = LineState.MergedOkay;
+                    if (region.Start > 0) diffDocument.Lines[region.Start - 1].StateBelow = LineState.MergedOkay;
+                    if (region.Start < diffDocument.Lines.Count) diffDocument.Lines[region.Start].StateAbove = LineState.MergedOkay;
                 }
                 else
                 {
                     if (region.Location == ChangeRegionLocation.Above)
                     {
-                        diffDocument.Lines[region.Start - 1].StateBelow = LineState.None;
+                        if (region.Start > 0) diffDocument.Lines[region.Start - 1].StateBelow = LineState.None;
                         diffDocument.Lines[region.Start + linesDeleted.Count].StateAbove = LineState.None;
                     }
                     if (region.Location == ChangeRegionLocation.Below)
                     {
                         diffDocument.Lines[region.Start].StateBelow = LineState.None;
-                        diffDocument.Lines[region.Start + linesDeleted.Count + 1].StateAbove = LineState.None;
+                        if (region.Start + linesDeleted.Count + 1 < diffDocument.Lines.Count) diffDocument.Lines[region.Start + linesDeleted.Count + 1].StateAbove = LineState.None;
                     }
                 }
                 ScintillaDiffDocLoader.ShowMergedOutput(sciOutput, diffDocument);

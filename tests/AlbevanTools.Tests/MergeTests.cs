@@ -30,6 +30,20 @@ namespace AlbevanTools.Tests
             };
         }
 
+        /// <summary>
+        /// Files from words, one a line.
+        /// </summary>
+        static string[] Files3(string baseWords, string local, string server)
+        {
+            string folder = Files.Folder();
+            return new[] {
+                Files.Write(folder, "local", local.Split(' ')),
+                Files.Write(folder, "base", baseWords.Split(' ')),
+                Files.Write(folder, "server", server.Split(' ')),
+                Path.Combine(folder, "merged")
+            };
+        }
+
         [Fact]
         public void MergeOutput_TakesEachKindOfHunk()
         {
@@ -74,18 +88,28 @@ namespace AlbevanTools.Tests
         /// </summary>
         static void Choose(MergeOutputControl control, int line, string menuItem)
         {
+            RightClick(control, line);
+            ToolStripMenuItem item = Files.Field<ToolStripMenuItem>(control, menuItem);
+            Assert.True(item.Visible, menuItem + " is not offered");
+            item.PerformClick();
+            ((ContextMenuStrip)item.Owner).Close();
+            Files.Pump();
+        }
+
+        /// <summary>
+        /// A right click on the line, as the mouse gives it; returns the menu it opens.
+        /// </summary>
+        static ContextMenuStrip RightClick(MergeOutputControl control, int line)
+        {
             ScintillaControl sci = Files.Field<ScintillaControl>(control, "sciOutput");
             int y = Enumerable.Range(0, sci.Height).First(py => sci.LineFromPosition(sci.PositionFromPoint(60, py)) == line);
             Point screen = sci.PointToScreen(new Point(60, y + 3));
             Process.Start("xdotool", "mousemove " + screen.X + " " + screen.Y + " click 3").WaitForExit();
 
-            ToolStripMenuItem item = Files.Field<ToolStripMenuItem>(control, menuItem);
-            for (int i = 0; i < 100 && !(item.Owner.Visible && item.Visible); i++)
+            ContextMenuStrip[] menus = { Files.Field<ContextMenuStrip>(control, "cmsConflicts"), Files.Field<ContextMenuStrip>(control, "cmsMerges") };
+            for (int i = 0; i < 100 && !menus.Any(m => m.Visible); i++)
                 Files.Pump();
-            Assert.True(item.Visible, menuItem + " is not offered");
-            item.PerformClick();
-            ((ContextMenuStrip)item.Owner).Close();
-            Files.Pump();
+            return menus.First(m => m.Visible);
         }
 
         static string Counts(MergeOutputControl c)
@@ -160,14 +184,7 @@ namespace AlbevanTools.Tests
         [InlineData("a b c d", "b d", 0, "undoMergeAboveToolStripMenuItem", "a b d")]
         public void ALineBetweenTwoMergedDeletions_UndoesTheChosenOne(string local, string server, int line, string menuItem, string undone)
         {
-            string folder = Files.Folder();
-            string[] f = {
-                Files.Write(folder, "local", local.Split(' ')),
-                Files.Write(folder, "base", local.Split(' ')),
-                Files.Write(folder, "server", server.Split(' ')),
-                Path.Combine(folder, "merged")
-            };
-            InDifForm(f, (form, control) =>
+            InDifForm(Files3(local, local, server), (form, control) =>
             {
                 ToolStripStatusLabel counts = Files.Field<ToolStripStatusLabel>(form, "tslCounts");
                 Assert.Contains("Merges: 2 ", counts.Text);
@@ -177,6 +194,54 @@ namespace AlbevanTools.Tests
                 Assert.Equal(undone.Replace(' ', '\n'), control.Text);
                 Assert.Contains("Merges: 1 ", counts.Text);
                 Assert.EndsWith("Undone merges: 1", counts.Text);
+            });
+        }
+
+        /// <summary>
+        /// Changes at the first or last line: the first action and then the one that reverses it.
+        /// Counts are conflicts, merges, resolutions and undone merges.
+        /// </summary>
+        [Theory]
+        [InlineData("a b c", "a b c", "z a b c", 0, "tsmUndoMerge", "a b c", "0 0 0 1", 0, "redoMergeAboveToolStripMenuItem", "z a b c", "0 1 0 0")]
+        [InlineData("a b c", "a b c", "a b c z", 3, "tsmUndoMerge", "a b c", "0 0 0 1", 2, "redoMergeBelowToolStripMenuItem", "a b c z", "0 1 0 0")]
+        [InlineData("a b c", "a b c", "b c", 0, "undoMergeAboveToolStripMenuItem", "a b c", "0 0 0 1", 0, "tsmRedoMerge", "b c", "0 1 0 0")]
+        [InlineData("a b c", "a b c", "a b", 1, "undoMergeBelowToolStripMenuItem", "a b c", "0 0 0 1", 2, "tsmRedoMerge", "a b", "0 1 0 0")]
+        [InlineData("a b c", "x b c", "y b c", 0, "useNeiToolStripMenuItem", "b c", "0 0 1 0", 0, "undoResolutionAboveToolStripMenuItem", "y x b c", "1 0 0 0")]
+        [InlineData("a b c", "a b x", "a b y", 2, "useNeiToolStripMenuItem", "a b", "0 0 1 0", 1, "undoResolutionBelowToolStripMenuItem", "a b y x", "1 0 0 0")]
+        public void AChangeAtTheFirstOrLastLine_IsTakenAndPutBack(string baseWords, string local, string server,
+            int line, string menuItem, string text, string counts, int backLine, string backMenuItem, string backText, string backCounts)
+        {
+            InDifForm(Files3(baseWords, local, server), (form, control) =>
+            {
+                Choose(control, line, menuItem);
+                Assert.Equal(text.Replace(' ', '\n'), control.Text);
+                Assert.Equal(counts, Counts(control));
+
+                Choose(control, backLine, backMenuItem);
+                Assert.Equal(backText.Replace(' ', '\n'), control.Text);
+                Assert.Equal(backCounts, Counts(control));
+            });
+        }
+
+        /// <summary>
+        /// After the undo, c (line 3) no longer borders a resolution.
+        /// </summary>
+        [Theory]
+        [InlineData("a b c d", "a x c d", "a y c d", "useNeiToolStripMenuItem", 1, "undoResolutionAboveToolStripMenuItem", "a\ny\nx\nc\nd")]
+        [InlineData("a b c", "a c", "a B c", "useMineToolStripMenuItem", 0, "undoResolutionBelowToolStripMenuItem", "a\nB\n<<No Context Lines>>\nc")]
+        public void UndoResolutionOfAGap_ClearsTheMarkOfTheLineBelow(string baseWords, string local, string server,
+            string menuItem, int undoLine, string undoMenuItem, string text)
+        {
+            InDifForm(Files3(baseWords, local, server), (form, control) =>
+            {
+                Choose(control, 1, menuItem);
+                Choose(control, undoLine, undoMenuItem);
+                Assert.Equal(text, control.Text);
+                Assert.Equal("1 0 0 0", Counts(control));
+
+                ContextMenuStrip menu = RightClick(control, 3);
+                Assert.DoesNotContain(menu.Items.Cast<ToolStripItem>(), item => item.Visible && item.Text.Replace("&", "").StartsWith("Undo"));
+                menu.Close();
             });
         }
     }
