@@ -371,11 +371,8 @@ namespace Albevan.Diffs
                 }
                 if (conflictRegion.YourLines.Count == 0)
                 {
-                    // With nothing kept, the resolution is recorded as a gap between the line
-                    // before the removed range and the line that now follows it. Where the range
-                    // was at the first or last line, only the line on the other side is marked.
-                    if (conflictRegion.Start > 0) SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
-                    if (conflictRegion.Start < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
+                    // With nothing kept, the resolution is recorded as a gap.
+                    SetGapResolved(conflictRegion.Start, conflictRegion);
                 }
 
                 ScintillaDiffDocLoader.ShowMergedOutput(sciOutput, diffDocument);
@@ -417,8 +414,7 @@ namespace Albevan.Diffs
                 }
                 if (conflictRegion.TheirLines.Count == 0)
                 {
-                    if (conflictRegion.Start > 0) SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
-                    if (conflictRegion.Start < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
+                    SetGapResolved(conflictRegion.Start, conflictRegion);
                 }
                 ScintillaDiffDocLoader.ShowMergedOutput(sciOutput, diffDocument);
                 sciOutput.LineScroll(0, currLine);
@@ -538,8 +534,7 @@ namespace Albevan.Diffs
                 {
                     diffDocument.Lines.RemoveAt(conflictRegion.Start);
                 }
-                if (conflictRegion.Start > 0) SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start - 1], conflictRegion);
-                if (conflictRegion.Start < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start], conflictRegion);
+                SetGapResolved(conflictRegion.Start, conflictRegion);
 
                 ScintillaDiffDocLoader.ShowMergedOutput(sciOutput, diffDocument);
                 sciOutput.LineScroll(0, currLine);
@@ -586,8 +581,7 @@ namespace Albevan.Diffs
                     }
                     if (conflictRegion.TheirLines.Count == 0)
                     {
-                        if (conflictRegion.Start + offset > 0) SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start + offset - 1], conflictRegion);
-                        if (conflictRegion.Start + offset < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start + offset], conflictRegion);
+                        SetGapResolved(conflictRegion.Start + offset, conflictRegion);
                     }
                 }
 
@@ -633,8 +627,7 @@ namespace Albevan.Diffs
                     }
                     if (conflictRegion.YourLines.Count == 0)
                     {
-                        if (conflictRegion.Start + offset > 0) SetLineResolvedBelow(diffDocument.Lines[conflictRegion.Start + offset - 1], conflictRegion);
-                        if (conflictRegion.Start + offset < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[conflictRegion.Start + offset], conflictRegion);
+                        SetGapResolved(conflictRegion.Start + offset, conflictRegion);
                     }
                 }
 
@@ -944,6 +937,16 @@ namespace Albevan.Diffs
 
 
 
+        /// <summary>
+        /// Records a resolution that kept no lines as a gap between the line before start and the
+        /// line at start, the one that now follows the removed range. Where the range was at the
+        /// first or last line, only the line on the other side is marked.
+        /// </summary>
+        private void SetGapResolved(int start, ChangeRegion conflictRegion)
+        {
+            if (start > 0) SetLineResolvedBelow(diffDocument.Lines[start - 1], conflictRegion);
+            if (start < diffDocument.Lines.Count) SetLineResolvedAbove(diffDocument.Lines[start], conflictRegion);
+        }
         /// <summary>
         /// Records a resolution that kept no lines as a gap on this line. Both sides of the
         /// conflict are kept so UndoResolution can restore it.
