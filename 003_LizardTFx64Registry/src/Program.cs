@@ -17,7 +17,7 @@ namespace LizardTFx64Registry
 	{
 		static void Main(string[] args)
 		{
-			string action = args[0];
+			string action = args.Length > 0 ? args[0] : string.Empty;
 			BindingFlags bindFlags= BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.IgnoreCase;
 			// The first argument names the action, matched case-insensitively against static
 			// non-public methods here; each must take the string[] args.
@@ -28,8 +28,8 @@ namespace LizardTFx64Registry
 			}
 			catch
 			{
-				// Any failure, including an unknown action name (Invoke on null), a missing
-				// registry permission or a deletion error, ends with exit code 255.
+				// Any failure, including a missing or unknown action name (Invoke on null), a
+				// missing registry permission or a deletion error, ends with exit code 255.
 				Environment.ExitCode = 255;
 			}
 		}
@@ -64,6 +64,7 @@ namespace LizardTFx64Registry
 				Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName);
 				if (key != null)
 				{
+					key.Close();
 					Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(keyName);
 					foundAny = true;
 				}
