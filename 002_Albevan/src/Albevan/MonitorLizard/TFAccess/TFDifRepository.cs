@@ -87,7 +87,7 @@ namespace Albevan.MonitorLizard.TFAccess
       if (FolderExists(path))
       {
         // A pinned changeset needs a second lookup per item id so each item is read as it stood at
-        // that changeset.
+        // that changeset. OneLevel also returns the folder itself, so it is left out by path.
         if (version > 0)
         {
           List<int> ids = new List<int>();
@@ -96,7 +96,8 @@ namespace Albevan.MonitorLizard.TFAccess
             foreach (Item it in vcServer.GetItems(path, new ChangesetVersionSpec(version),
               RecursionType.OneLevel).Items)
             {
-              ids.Add(it.ItemId);
+              if (it.ServerItem != path)
+                ids.Add(it.ItemId);
             }
 
             foreach (int i in ids)
@@ -179,7 +180,7 @@ namespace Albevan.MonitorLizard.TFAccess
       VersionSpec versionSpec;
 
       // Latest is resolved to a concrete changeset id here, while GetItem uses VersionSpec.Latest.
-      if (version == 0)
+      if (version <= 0)
       {
         // Get latest version
         versionSpec = new ChangesetVersionSpec(vcServer.GetLatestChangesetId());

@@ -39,14 +39,15 @@ namespace Albevan.Remoting.Operations
         }
 
         public GetStatus Get(string[] pathlist, VersionSpec versionSpec, RecursionType recursionType, bool overwrite, bool forceAll) {
-            // A handler is added on every call and never removed, so repeated gets on the same
-            // server object raise the progress message once per added handler.
+            // The handler is removed again once the get is done, so each get raises the progress
+            // message once.
             workspace.VersionControlServer.Getting += new GettingEventHandler(VersionControlServer_Getting);
             GetOptions options = GetOptions.None;
             if (overwrite) options |= GetOptions.Overwrite;
             
             if (forceAll) options |= GetOptions.GetAll;
             GetStatus getStatus = workspace.Get(pathlist, versionSpec, recursionType, options);
+            workspace.VersionControlServer.Getting -= new GettingEventHandler(VersionControlServer_Getting);
 
             List<String> pathInfoList = new List<string>();
             foreach(string path in pathlist) {
@@ -83,6 +84,7 @@ namespace Albevan.Remoting.Operations
 
             if (forceAll) options |= GetOptions.GetAll;
             GetStatus getStatus = workspace.Get(requests, options);
+            workspace.VersionControlServer.Getting -= new GettingEventHandler(VersionControlServer_Getting);
 
             List<String> pathInfoList = new List<string>();
             foreach (ItemSpec itemspec in itemspecs) {
@@ -304,7 +306,7 @@ namespace Albevan.Remoting.Operations
                 }
             }
 
-            ExtendedItem[] extendedItems = workspace.GetExtendedItems(new ItemSpec[] { new ItemSpec(path, RecursionType.None) }, DeletedState.Any, ItemType.Any)[0];
+            ExtendedItem[] extendedItems = workspace.GetExtendedItems(new ItemSpec[] { new ItemSpec(itemPath, RecursionType.None) }, DeletedState.Any, ItemType.Any)[0];
 
             if (extendedItems.Length > 0) {
                 ExtendedItem extendedItem = extendedItems[0];

@@ -85,7 +85,7 @@ namespace Albevan.Remoting.TFAccess
                     // At a pinned changeset, OneLevel also returns the folder itself, so it is
                     // filtered out by path. Each remaining id is then re-read at that changeset,
                     // and ids with no item there are skipped.
-                    Item[] items = vcServer.GetItems(path, new ChangesetVersionSpec(version), RecursionType.OneLevel, DeletedState.Deleted, ItemType.Any).Items;
+                    Item[] items = vcServer.GetItems(path, new ChangesetVersionSpec(version), RecursionType.OneLevel, DeletedState.NonDeleted, ItemType.Any).Items;
                     foreach (Item item in items)
                         if (item.ServerItem != path) idList.Add(item.ItemId);                    
                     foreach (int id in idList)

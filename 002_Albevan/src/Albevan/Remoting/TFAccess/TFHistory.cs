@@ -166,9 +166,10 @@ namespace Albevan.Remoting.TFAccess
             int maxCount = setSize;
             IncompleteBranchHistory incompleteBranchHistory;
             // The queue takes priority over the arguments, which are used only when the queue is
-            // empty. Calling again after a full page therefore resumes the path that was
+            // empty or the page is already full; the loop then does not run, and the queue keeps
+            // its entries. Calling again after a full page therefore resumes the path that was
             // re-queued.
-            if (incompleteBranchHistories.Count > 0)
+            if (incompleteBranchHistories.Count > 0 && setTotal < setSize)
                 incompleteBranchHistory = incompleteBranchHistories.Dequeue();
             else
                 incompleteBranchHistory = new IncompleteBranchHistory(path, version, deletionId);
@@ -197,7 +198,7 @@ namespace Albevan.Remoting.TFAccess
                 LizardFileAccess.GetNameAndVersionFromPath(path, out pathName, out temp);
                 VersionControlServer server = connection.VersionControlServer;
                 IEnumerable enumerable = server.QueryHistory(pathName, fromVer,
-                       serverPathDeletionId, recursionType, "", new ChangesetVersionSpec(1), toVer, maxCount, true, false);
+                       deletionId, recursionType, "", new ChangesetVersionSpec(1), toVer, maxCount, true, false);
                 // This list is shared by every branch lookup for this path's results, so each
                 // source path is queried at most once per batch.
                 List<string> pathesChecked = new List<string>(); // Helper list to avoid several queries for same changeset

@@ -71,9 +71,9 @@ namespace Albevan.Remoting.TeamFoundation
 
         public WorkingFolder GetWorkingFolder(string path)
 		{
-            // Throws NullReferenceException when the path is not in a workspace, because
-            // GetWorkspace then returns null.
-            return GetWorkspace(path).GetWorkingFolderForLocalItem(path);
+            // Null when the path is not in a workspace, as GetWorkspace then returns null.
+            Workspace workspace = GetWorkspace(path);
+            return workspace == null ? null : workspace.GetWorkingFolderForLocalItem(path);
 		}
 
 		public TFSettings Settings
