@@ -19,6 +19,8 @@ namespace AlbevanTools.Tests
             {
                 Files.Write(side, "same.txt", "alike");
                 Files.Write(side, "changed.txt", side == one ? "before" : "after");
+                // The same words in another order give the same checksum.
+                Files.Write(side, "swapped.txt", side == one ? "abcd" : "cdab");
                 Files.Write(side, "skip.exe", side);
                 Directory.CreateDirectory(Path.Combine(side, "sameDir"));
                 Files.Write(Path.Combine(side, "sameDir"), "a.txt", "alike");
@@ -29,6 +31,7 @@ namespace AlbevanTools.Tests
             }
             Files.Write(one, "missing.txt", "only here");
             Files.Write(two, "added.txt", "only there");
+            Files.Write(two, "added.exe", "only there");
             Directory.CreateDirectory(Path.Combine(one, "missingDir"));
             Directory.CreateDirectory(Path.Combine(two, "addedDir"));
             return new[] { one, two };
@@ -56,6 +59,7 @@ namespace AlbevanTools.Tests
 
             Assert.Equal("FileSame", Kind(result, "same.txt"));
             Assert.Equal("FileDiff", Kind(result, "changed.txt"));
+            Assert.Equal("FileDiff", Kind(result, "swapped.txt"));
             Assert.Equal("FileMissing", Kind(result, "missing.txt"));
             Assert.Equal("FileAdded", Kind(result, "added.txt"));
             Assert.Equal("DirSame", Kind(result, "sameDir"));
@@ -63,6 +67,7 @@ namespace AlbevanTools.Tests
             Assert.Equal("DirMissing", Kind(result, "missingDir"));
             Assert.Equal("DirAdded", Kind(result, "addedDir"));
             Assert.Null(Kind(result, "skip.exe"));
+            Assert.Null(Kind(result, "added.exe"));
             Assert.Null(Kind(result, "bin"));
             Assert.Equal("FileDiff", result.SelectSingleNode("//DiffPath[@DirName='changedDir']/*[@FileName='a.txt']").Name);
         }

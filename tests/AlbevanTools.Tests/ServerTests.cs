@@ -14,7 +14,7 @@ namespace AlbevanTools.Tests
 
         /// <summary>
         /// Sends one request as the shell extension does and reads the answer from the temp file
-        /// the server names.
+        /// the server names; null when the server names none.
         /// </summary>
         static string Ask(string request)
         {
@@ -33,14 +33,15 @@ namespace AlbevanTools.Tests
                 {
                     using (TcpClient client = new TcpClient("127.0.0.1", 5005))
                     {
+                        client.ReceiveTimeout = 5000;
                         NetworkStream stream = client.GetStream();
-                        byte[] bytes = Encoding.ASCII.GetBytes(request + "\0");
+                        byte[] bytes = Encoding.UTF8.GetBytes(request + "\0");
                         stream.Write(bytes, 0, bytes.Length);
-                        StringBuilder path = new StringBuilder();
+                        MemoryStream path = new MemoryStream();
                         int b;
                         while ((b = stream.ReadByte()) > 0)
-                            path.Append((char)b);
-                        return File.ReadAllText(path.ToString());
+                            path.WriteByte((byte)b);
+                        return path.Length == 0 ? null : File.ReadAllText(Encoding.UTF8.GetString(path.ToArray()));
                     }
                 }
                 catch (SocketException)
@@ -125,10 +126,23 @@ namespace AlbevanTools.Tests
             }
         }
 
+        /// <summary>
+        /// An unknown command answers empty and one without its parameters nothing, and the
+        /// server goes on. A name that is not ASCII is read as sent, and so is a request of 256
+        /// bytes, whose NUL comes in a read of its own.
+        /// </summary>
         [Fact]
-        public void UnknownCommand_AnswersEmpty()
+        public void Requests_OfEachForm_AreAnsweredAndTheServerGoesOn()
         {
             Assert.Equal(string.Empty, Ask("NOSUCHCOMMAND|x"));
+            Assert.Null(Ask("GETLIZARDSTATUS"));
+
+            string named = Files.Write(Files.Folder(), "na\u00efve \u00e9t\u00e9.txt", "ab");
+            Assert.Equal("3", Ask("GETCOLDATA|12|" + named));
+            string request = "GETCOLDATA|12|" + Path.GetDirectoryName(named) + "/";
+            string padded = new string('p', 256 - request.Length);
+            Files.Write(Path.GetDirectoryName(named), padded, "ab");
+            Assert.Equal("3", Ask(request + padded));
         }
     }
 }

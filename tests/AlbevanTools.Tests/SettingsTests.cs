@@ -15,6 +15,7 @@ namespace AlbevanTools.Tests
             TFSettings settings = new TFSettings();
             settings.Server = "http://primary:8080/tfs";
             settings.TempPath = "/var/tmp";
+            settings.Password = "pass word";
             TFSecondarySettings secondary = new TFSecondarySettings(settings);
             secondary.Server = "http://secondary:8080/tfs";
             secondary.ServerPaths = "$/A; $/B";
@@ -23,6 +24,8 @@ namespace AlbevanTools.Tests
             SettingsFactory.SaveSettings("roundtrip.config", settings);
             TFSettings loaded = (TFSettings)SettingsFactory.LoadSettings("roundtrip.config", typeof(TFSettings));
 
+            Assert.DoesNotContain("pass word", File.ReadAllText(Path.Combine(TestConfig.Root, "config/Lizard/roundtrip.config")));
+            Assert.Equal("pass word", loaded.Password);
             Assert.Equal("http://primary:8080/tfs", loaded.Server);
             Assert.Equal("/var/tmp", loaded.TempPath);
             TFSecondarySettings loadedSecondary = Assert.Single(loaded.AlternativeServerSettings);

@@ -135,7 +135,9 @@ namespace Albevan.Remoting.Commands
 
                                 string cmdline = "\"" + filename1 + "\" \"" + filename2 + "\" " + switches;
 
-                                if (b != d)
+                                // Words in another order give the same checksum, so equal sums are
+                                // confirmed on the text before the files count as the same.
+                                if (b != d || File.ReadAllText(filename1) != File.ReadAllText(filename2))
                                 {
                                     Process process = new Process();
                                     
@@ -152,14 +154,21 @@ namespace Albevan.Remoting.Commands
                                         process.Start();
                                         int fileDiff = process.StandardOutput.ReadToEnd().Length;
                                         string error = process.StandardError.ReadToEnd();
-                                        diffresult = (fileDiff > 0) ? "FileDiff" : "FileSame";
-                                        if (fileDiff > 0)
+                                        process.WaitForExit();
+                                        // diff exits with 2 when it fails; the files then count as
+                                        // different, as when it can't be started.
+                                        diffresult = (fileDiff > 0 || process.ExitCode > 1) ? "FileDiff" : "FileSame";
+                                        if (diffresult == "FileDiff")
                                             ret = true;
                                     }
                                     catch
                                     {
                                         diffresult = "FileDiff";
                                         ret = true;
+                                    }
+                                    finally
+                                    {
+                                        process.Close();
                                     }
                                 }
                                 else
@@ -223,7 +232,7 @@ namespace Albevan.Remoting.Commands
                 while (i2.MoveNext())
                 {
                     string file2 = i2.Current;
-                    if (checkStack.Contains(Path.GetFileName(file2)))
+                    if (checkStack.Contains(Path.GetFileName(file2)) || !conn.Settings.IsFilePathIncluded(file2))
                         continue;
 
                     string diffresult = "FileAdded";

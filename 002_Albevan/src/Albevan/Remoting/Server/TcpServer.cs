@@ -45,46 +45,59 @@ namespace Albevan.Remoting.Server
                     TcpClient client = server.AcceptTcpClient();
                     Console.WriteLine("Connected!");
 
-                    data = null;
-
-                    // Get a stream object for reading and writing
-                    NetworkStream stream = client.GetStream();
-
-                    int i;
-                    string totalData = string.Empty;
-                    
-                    // Loop to receive all the data sent by the client.
-                    while ((i = stream.Read(bytes, 0, bytes.Length)) != 0 && (data == null || data.IndexOf("\0") < 1))
+                    try
                     {
-                        // Translate data bytes to a ASCII string.
-                        data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
-                        Console.WriteLine("\r\nReceived: {0}", data);
+                        data = null;
 
-                        if (data.IndexOf("\0") < 1)
+                        // Get a stream object for reading and writing
+                        NetworkStream stream = client.GetStream();
+
+                        int i;
+                        string totalData = string.Empty;
+                        System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
+                        char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(bytes.Length)];
+                    
+                        // Loop to receive all the data sent by the client.
+                        while ((i = stream.Read(bytes, 0, bytes.Length)) != 0 && (data == null || data.IndexOf("\0") < 0))
                         {
-                            totalData = totalData + data;
-                            continue;
+                            // Translate data bytes to a UTF-8 string; the decoder keeps the first
+                            // bytes of a character that a read splits until the rest arrive.
+                            data = new string(chars, 0, decoder.GetChars(bytes, 0, i, chars, 0));
+                            Console.WriteLine("\r\nReceived: {0}", data);
+
+                            if (data.IndexOf("\0") < 0)
+                            {
+                                totalData = totalData + data;
+                                continue;
+                            }
+
+                            totalData = totalData + data.Substring(0, data.IndexOf("\0"));
+                        
+                            string results = ProcessRequest(totalData);
+
+                            // put the whole data in a temp file
+                            string filePath = System.IO.Path.GetTempFileName();
+                            System.IO.File.WriteAllText(filePath, results);
+                        
+                            // Process the data sent by the client - return the name of the temp file.
+                            byte[] msg = System.Text.Encoding.UTF8.GetBytes(filePath + "\0");
+                            totalData = string.Empty;
+
+                            // Send back a response.
+                            stream.Write(msg, 0, msg.Length);
+                            Console.WriteLine("\r\nSent: {0}\r\n", System.Text.Encoding.UTF8.GetString(msg));
                         }
-
-                        totalData = totalData + data.Substring(0, data.IndexOf("\0"));
-                        
-                        string results = ProcessRequest(totalData);
-
-                        // put the whole data in a temp file
-                        string filePath = System.IO.Path.GetTempFileName();
-                        System.IO.File.WriteAllText(filePath, results);
-                        
-                        // Process the data sent by the client - return the name of the temp file.
-                        byte[] msg = System.Text.Encoding.ASCII.GetBytes(filePath + "\0");
-                        totalData = string.Empty;
-
-                        // Send back a response.
-                        stream.Write(msg, 0, msg.Length);
-                        Console.WriteLine("\r\nSent: {0}\r\n", System.Text.Encoding.ASCII.GetString(msg));
                     }
-
-                    // Shutdown and end connection
-                    client.Close();
+                    catch (Exception e)
+                    {
+                        // A request that fails ends its own connection, and the listener goes on.
+                        Console.WriteLine("Request failed: {0}", e);
+                    }
+                    finally
+                    {
+                        // Shutdown and end connection
+                        client.Close();
+                    }
                 }
 
             }
@@ -98,8 +111,8 @@ namespace Albevan.Remoting.Server
                 server.Stop();
             }
             
-            // just go around again for our next caller
-            StartListener();
+            // just go around again for our next caller, on a new call so the stack does not grow
+            Start();
         }
 
         private string ProcessRequest(string results)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using System.Security.Cryptography;
 using System.Security;
 using Lizard.Remoting.Settings;
@@ -84,10 +85,29 @@ namespace Albevan.Remoting.Settings
                 return System.Environment.UserDomainName + "\\" + System.Environment.UserName;
         }
 
+        /// <summary>
+        /// Not saved as it is: the settings file holds EncryptedPassword instead. A Password
+        /// element in an older file is still read.
+        /// </summary>
         public string Password
         {
             get { return password; }
             set { password = value; }
+        }
+
+        public bool ShouldSerializePassword()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// The password as the settings file holds it: encrypted for the current user with
+        /// ProtectedData, in base 64.
+        /// </summary>
+        public string EncryptedPassword
+        {
+            get { return password == null ? null : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser)); }
+            set { password = value == null ? null : Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser)); }
         }
 
         public string Domain

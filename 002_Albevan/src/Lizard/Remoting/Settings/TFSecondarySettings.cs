@@ -6,7 +6,7 @@ namespace Lizard.Remoting.Settings {
     [System.Serializable]
     public class TFSecondarySettings : TFSettings {
         private TFSettings primarySettings;
-        private List<string> serverPaths;
+        private List<string> serverPaths = new List<string>();
 
         /// <summary>
         /// Used by XmlSerializer. PrimarySettings stays null until assigned, and every delegating
