@@ -211,8 +211,8 @@ namespace Albevan.Diffs
                         for (int i = hunk.SourceRange.From; i <= hunk.SourceRange.To; i++)
                         {
                             // Unlike the left and right views, these fillers carry the removed
-                            // text so the combined view shows it.
-                            Lines.Insert(hunk.TargetRange.From + endloc, new Line(LineState.Deleted, hunk.SourceLines[i - hunk.SourceRange.From]));
+                            // text so the combined view shows it, each below the one before.
+                            Lines.Insert(hunk.TargetRange.From + endloc + i - hunk.SourceRange.From, new Line(LineState.Deleted, hunk.SourceLines[i - hunk.SourceRange.From]));
                         }
                         endloc += hunk.SourceRange.Interval;
                         break;

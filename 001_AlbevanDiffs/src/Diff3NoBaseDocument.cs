@@ -174,7 +174,9 @@ namespace Albevan.Diffs
 
                         if (hunk.LocalRange.Interval > hunk.ServerRange.Interval)
                         {
-                            for (int i = 0; i < hunk.ServerRange.LineCount - hunk.LocalRange.LineCount; i++)
+                            // The base and server blocks stand above each other here, so the local
+                            // block is padded by what it has beyond both of them.
+                            for (int i = 0; i < hunk.LocalRange.LineCount - hunk.ServerRange.LineCount - hunk.BaseRange.LineCount; i++)
                             {
                                 Line blankLine = new Line(LineState.ChangedFrom, string.Empty);
                                 Lines.Insert(hunk.ServerRange.To + blanksAdded - 1, blankLine);
@@ -443,7 +445,9 @@ namespace Albevan.Diffs
 
                         if (hunk.LocalRange.Interval > hunk.ServerRange.Interval)
                         {
-                            for (int i = 0; i < hunk.ServerRange.LineCount - hunk.LocalRange.LineCount; i++)
+                            // The base and server blocks stand above each other here, so the local
+                            // block is padded by what it has beyond both of them.
+                            for (int i = 0; i < hunk.LocalRange.LineCount - hunk.ServerRange.LineCount - hunk.BaseRange.LineCount; i++)
                             {
                                 Line blankLine = new Line(LineState.ChangedFrom, string.Empty);
                                 Lines.Insert(hunk.ServerRange.To + blanksAdded - 1, blankLine);
@@ -807,8 +811,9 @@ namespace Albevan.Diffs
                         for (int i = hunk.LocalRange.From; i <= hunk.LocalRange.To; i++)
                         {
                             // This removes the local lines that the server side deleted. Each
-                            // removal reduces the offset by one.
-                            Lines.RemoveAt(hunk.LocalRange.From - 1);
+                            // removal reduces the offset by one, and i grows by one, so every
+                            // removal is at the first line of the block.
+                            Lines.RemoveAt(i + blanksAdded - 1);
                             blanksAdded --;
                         }
 
@@ -820,7 +825,7 @@ namespace Albevan.Diffs
                        
                         for (int i = 0; i < hunk.LocalRange.Interval; i++)
                         {
-                            Lines.RemoveAt(hunk.LocalRange.From + blanksAdded - 1);
+                            Lines.RemoveAt(hunk.LocalRange.From + i + blanksAdded - 1);
                             blanksAdded --;
                         }
 
@@ -828,8 +833,9 @@ namespace Albevan.Diffs
                         {
                             // ServerLines is indexed from zero, so i selects the i-th line of the
                             // server block.
+                            // The server lines go in before the line that followed the local block.
                             Line deletedLine = new Line(LineState.None, hunk.ServerLines[i]);
-                            Lines.Insert(hunk.LocalRange.From + blanksAdded - 1, deletedLine);
+                            Lines.Insert(hunk.LocalRange.To + blanksAdded, deletedLine);
                             blanksAdded++;
                         }
                     }

@@ -38,13 +38,13 @@ namespace Albevan.Diffs
 
 		/// <summary>
 		/// Reads diff3 output into hunks. A "====" line, optionally followed by 1, 2 or 3, opens a
-		/// hunk; lines such as "1:3,4c" or "2:0a" set a file's range; later lines, minus their
-		/// first two characters, go to that range. Empty input gives no hunks.
+		/// hunk; lines that start like "1:3,4c" or "2:0a" set a file's range; later lines, minus
+		/// their first two characters, go to that range. Empty input gives no hunks.
 		/// </summary>
 		public Diff3Results(string diff3results)
 		{
 			string begin = @"====(?<diff>[123])?";
-			string entry = @"(?<fileno>[123]):(?<from>[0-9]+)(,(?<to>[0-9]+))?(?<type>[ac])";
+			string entry = @"^(?<fileno>[123]):(?<from>[0-9]+)(,(?<to>[0-9]+))?(?<type>[ac])";
 
 			StringReader reader = new StringReader(diff3results);
 			Regex beginRegex = new Regex(begin);

@@ -291,13 +291,16 @@ namespace Albevan.Diffs
         }
 
         /// <summary>
-        /// Keeps the left-to-right width ratio when the control is resized. SplitPosition of the
+        /// Keeps the left-to-right width ratio when the control is resized, except in the inline
+        /// view, whose splitter is disabled and stays collapsed. SplitPosition of the
         /// right-docked splitter is the width of pnlRight: the right text pane, its gutter and the
         /// 17-pixel document scrollbar. With the designer sizes the ratio is 320/258, total is 578,
         /// lw is 320 and rw is 258, which gives a SplitPosition of 325.
         /// </summary>
         private void TwoWayDiff_Resize(object sender, EventArgs e)
         {
+            if (!this.splitter1.Enabled)
+                return;
             Console.WriteLine("total {0}, lw={1}, rw={2}", 0, this.sciMainLeft.Width, this.sciMainRight.Width);
             float total = this.sciMainRight.Width + this.sciMainLeft.Width;
             int lw = (int)(total * this.leftToright / (this.leftToright + 1));
@@ -338,8 +341,10 @@ namespace Albevan.Diffs
             isSyncronising = true;
 
             this.splitter1.Left = 200;
+            this.splitter1.Width = 3;
             this.sciMainLeft.Width = 200;
             this.sciSideLeft.Width = 0;
+            this.sciSideRight.Width = 50;
 
             this.sciSideLeft.Visible = false;
             this.sciSideRight.Visible = true;
@@ -422,6 +427,7 @@ namespace Albevan.Diffs
             isSyncronising = true;
             AllReadOnly(false);
 
+            this.splitter1.Width = 3;
             this.splitter1.SplitPosition = this.Width / 2;
             this.splitter1.Enabled = true;
 
@@ -468,7 +474,8 @@ namespace Albevan.Diffs
             AllReadOnly(false);
 
             this.splitter1.Left = this.Width / 2;
-            this.sciSideLeft.Width = 50;
+            this.splitter1.Width = 3;
+            this.sciSideRight.Width = this.sciSideLeft.Width = 50;
             this.splitter1.SplitPosition = (this.Width - this.vsbDocScroller.Width) / 2;
             this.splitter1.Enabled = true;
 
@@ -496,9 +503,14 @@ namespace Albevan.Diffs
             this.sciSideRight.IsVScrollBar = false;
 
 
-            // Dwell events fire after the mouse rests for 400 ms.
+            // Dwell events fire after the mouse rests for 400 ms. The handlers of an earlier call
+            // are removed first, so each fires once.
             this.sciMainRight.MouseDwellTime = 400;
             this.sciMainLeft.MouseDwellTime = 400;
+            this.sciMainRight.DwellStart -= new EventHandler<Scintilla.DwellStartEventArgs>(sciMainRight_DwellStart);
+            this.sciMainRight.DwellEnd -= new EventHandler<Scintilla.DwellEndEventArgs>(sciMainRight_DwellEnd);
+            this.sciMainLeft.DwellStart -= new EventHandler<Scintilla.DwellStartEventArgs>(sciMainLeft_DwellStart);
+            this.sciMainLeft.DwellEnd -= new EventHandler<Scintilla.DwellEndEventArgs>(sciMainLeft_DwellEnd);
             this.sciMainRight.DwellStart += new EventHandler<Scintilla.DwellStartEventArgs>(sciMainRight_DwellStart);
             this.sciMainRight.DwellEnd += new EventHandler<Scintilla.DwellEndEventArgs>(sciMainRight_DwellEnd);
             this.sciMainLeft.DwellStart += new EventHandler<Scintilla.DwellStartEventArgs>(sciMainLeft_DwellStart);

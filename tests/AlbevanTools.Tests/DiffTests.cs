@@ -70,6 +70,11 @@ namespace AlbevanTools.Tests
             Assert.Equal(LineState.ChangedFrom, d.CombinedDocument.Lines[1].State);
             Assert.Equal(LineState.Deleted, d.CombinedDocument.Lines[6].State);
             Assert.Equal(LineState.SectionBreak, d.CombinedDocument.Lines.Last().State);
+
+            // Deleted lines show in their own order.
+            string folder = Files.Folder();
+            d = new Differ(Files.Write(folder, "left", "one", "two", "three", "five"), Files.Write(folder, "right", "one", "five"));
+            Assert.Equal(new[] { "one", "two", "three", "five" }, d.CombinedDocument.Lines.Select(l => l.Text).ToArray());
         }
 
         [Fact]
@@ -100,6 +105,34 @@ namespace AlbevanTools.Tests
             Assert.Equal(12, merge.BaseLocalDocument.Lines.Count);
             Assert.Equal(LineState.ConflictChange, merge.BaseServerDocument.Lines[10].State);
             Assert.Equal(new[] { N, N, N, LineState.ChangedFrom, LineState.MergeableChange, LineState.MergeableChange, N, LineState.MergeableDelete, N, LineState.ConflictChange, N, N }, States(merge.BaseLocalDocument));
+
+            // A local block taller than the base and server blocks together, and a line that
+            // reads like a range.
+            string folder = Files.Folder();
+            f = new[] {
+                Files.Write(folder, "local", "a", "L1", "L2", "L3", "c", "at 2:30am", "e"),
+                Files.Write(folder, "base", "a", "b", "c", "d", "e"),
+                Files.Write(folder, "server", "a", "S", "c", "d", "e")
+            };
+            foreach (bool mergeView in new[] { false, true })
+            {
+                Differ d = new Differ(f[0], f[1], f[2], mergeView, false);
+                Assert.Equal(7, d.BaseServerDocument.Lines.Count);
+                Assert.Equal(7, d.BaseLocalDocument.Lines.Count);
+                Assert.Equal(new[] { "at 2:30am" }, d.Diff3Results.Hunks[1].LocalLines);
+            }
+        }
+
+        [Fact]
+        public void Diff3Output_TakesEachServerChangeInTurn()
+        {
+            string folder = Files.Folder();
+            string local = Files.Write(folder, "local", "a", "b", "c", "d", "e", "f", "g");
+            string server = Files.Write(folder, "server", "a", "x", "b", "C", "D", "e", "g");
+            Diff3NoBaseDocument output = new Diff3NoBaseDocument(local);
+            output.SetDiff3Output(new Differ(local, local, server, false, false).Diff3Results);
+
+            Assert.Equal("a\nx\nb\nC\nD\ne\ng", output.GetDocumentText());
         }
 
         [Fact]
@@ -184,6 +217,22 @@ namespace AlbevanTools.Tests
                 Assert.Equal("a\nB\nd", panes[1].Text);
                 Assert.Equal(Mask(2, 22), panes[1].MarkerGet(1));
             });
+        }
+
+        [Fact]
+        public void AfterTheInlineView_AResizeKeepsItAndTheThreeWayViewHasBothGutters()
+        {
+            string[] two = TwoFiles(0), f = ThreeFiles();
+            InForm(c =>
+            {
+                c.ShowDiffInLine(two[0], two[1], -1);
+                Panel right = Files.Field<Panel>(c, "pnlRight");
+                int width = right.Width;
+                c.FindForm().Width += 100;
+                Files.Pump();
+                Assert.Equal(width, right.Width);
+                c.ShowDiff3(f[0], f[1], f[2], -1, false, false);
+            }, panes => Assert.Equal(50, panes[3].Width));
         }
 
         [Fact]
