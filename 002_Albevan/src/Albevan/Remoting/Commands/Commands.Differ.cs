@@ -127,8 +127,9 @@ namespace Albevan.Remoting.Commands
                                 // write the content to a temp file
                                 string filename1 = string.Format("{0}/{1}.1", tempPath, Path.GetFileName(folder1));
                                 string filename2 = string.Format("{0}/{1}.2", tempPath, Path.GetFileName(folder2));
-                                File.WriteAllText(filename1, reader1.ReadToEnd());
-                                File.WriteAllText(filename2, reader2.ReadToEnd());
+                                string text1 = reader1.ReadToEnd(), text2 = reader2.ReadToEnd();
+                                File.WriteAllText(filename1, text1);
+                                File.WriteAllText(filename2, text2);
 
                                 int hr1 = MapFileAndCheckSumA(filename1, ref a, ref b);
                                 int hr2 = MapFileAndCheckSumA(filename2, ref c, ref d);
@@ -137,7 +138,7 @@ namespace Albevan.Remoting.Commands
 
                                 // Words in another order give the same checksum, so equal sums are
                                 // confirmed on the text before the files count as the same.
-                                if (b != d || File.ReadAllText(filename1) != File.ReadAllText(filename2))
+                                if (b != d || text1 != text2)
                                 {
                                     Process process = new Process();
                                     
