@@ -86,8 +86,8 @@ namespace Albevan.Diffs
 			this.sciSideRight.MouseUp += LizardDiff_MouseUp;
 
 			AllReadOnly(true);
-			this.sciMainLeft.Click += new EventHandler(sciMain_Clink);
-			this.sciMainRight.Click += new EventHandler(sciMain_Clink);
+			this.sciMainLeft.Click += new EventHandler(sciMain_Click);
+			this.sciMainRight.Click += new EventHandler(sciMain_Click);
 		}
 
 		private void AllReadOnly(bool readOnly)
@@ -163,7 +163,7 @@ namespace Albevan.Diffs
 			AllReadOnly(true);
 		}
 
-		void sciMain_Clink(object sender, EventArgs e)
+		void sciMain_Click(object sender, EventArgs e)
 		{
 			// The panes are aligned first so the counterpart sits at the same line number in the
 			// other main pane.

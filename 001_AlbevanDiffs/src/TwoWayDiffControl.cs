@@ -270,8 +270,8 @@ namespace Albevan.Diffs
             this.sciMainRight.MouseUp += new MouseEventHandler(this.LizardDiff_MouseUp);
             this.sciSideRight.MouseUp += new MouseEventHandler(this.LizardDiff_MouseUp);
             AllReadOnly(true);
-            this.sciMainLeft.Click += new EventHandler(this.sciMain_Clink);
-            this.sciMainRight.Click += new EventHandler(this.sciMain_Clink);
+            this.sciMainLeft.Click += new EventHandler(this.sciMain_Click);
+            this.sciMainRight.Click += new EventHandler(this.sciMain_Click);
             this.splitter1.SplitterMoved += new SplitterEventHandler(this.splitter1_SplitterMoved);
             this.Resize += new EventHandler(this.TwoWayDiff_Resize);
             this.leftToright = this.sciMainLeft.Width / (float)this.sciMainRight.Width;
@@ -642,7 +642,7 @@ namespace Albevan.Diffs
         /// Moves the other main pane to the same line index and compares the two lines. This relies
         /// on both panes being padded to matching line numbers.
         /// </summary>
-        private void sciMain_Clink(object sender, EventArgs e)
+        private void sciMain_Click(object sender, EventArgs e)
         {
             this.SynchroniseVPositions(sender);
 
