@@ -19,7 +19,7 @@ namespace Albevan.Diffs
             this.useTheirsServerToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.useMineBeforeTheirsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.useMineAfterTheirsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.useNeiToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.useNeitherToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.useAllMineWorkingCopyFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.useAllTheirServerFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.tsmUndoMerge = new System.Windows.Forms.ToolStripMenuItem();
@@ -45,7 +45,7 @@ namespace Albevan.Diffs
             this.useTheirsServerToolStripMenuItem,
             this.useMineBeforeTheirsToolStripMenuItem,
             this.useMineAfterTheirsToolStripMenuItem,
-            this.useNeiToolStripMenuItem,
+            this.useNeitherToolStripMenuItem,
             this.useAllMineWorkingCopyFileToolStripMenuItem,
             this.useAllTheirServerFileToolStripMenuItem});
             this.cmsConflicts.Name = "contextMenuStrip1";
@@ -80,12 +80,12 @@ namespace Albevan.Diffs
             this.useMineAfterTheirsToolStripMenuItem.Text = "Use mine &After Theirs";
             this.useMineAfterTheirsToolStripMenuItem.Click += new System.EventHandler(this.useMineAfterTheirsToolStripMenuItem_Click);
             // 
-            // useNeiToolStripMenuItem
+            // useNeitherToolStripMenuItem
             // 
-            this.useNeiToolStripMenuItem.Name = "useNeiToolStripMenuItem";
-            this.useNeiToolStripMenuItem.Size = new System.Drawing.Size(236, 22);
-            this.useNeiToolStripMenuItem.Text = "Use &Neither (no lines)";
-            this.useNeiToolStripMenuItem.Click += new System.EventHandler(this.useNeitherToolStripMenuItem_Click);
+            this.useNeitherToolStripMenuItem.Name = "useNeitherToolStripMenuItem";
+            this.useNeitherToolStripMenuItem.Size = new System.Drawing.Size(236, 22);
+            this.useNeitherToolStripMenuItem.Text = "Use &Neither (no lines)";
+            this.useNeitherToolStripMenuItem.Click += new System.EventHandler(this.useNeitherToolStripMenuItem_Click);
             // 
             // useAllMineWorkingCopyFileToolStripMenuItem
             // 
@@ -221,7 +221,7 @@ namespace Albevan.Diffs
         private System.Windows.Forms.ToolStripMenuItem useTheirsServerToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem useMineBeforeTheirsToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem useMineAfterTheirsToolStripMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem useNeiToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem useNeitherToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem useAllMineWorkingCopyFileToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem useAllTheirServerFileToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem tsmUndoMerge;

@@ -293,7 +293,7 @@ namespace Albevan.Diffs
                 useMineBeforeTheirsToolStripMenuItem.Visible = changed.TheirLines.Count != 0 && changed.YourLines.Count != 0;
                 useMineToolStripMenuItem.Visible = true;
                 useTheirsServerToolStripMenuItem.Visible = true;
-                useNeiToolStripMenuItem.Visible = true;
+                useNeitherToolStripMenuItem.Visible = true;
                 menustrip = cmsConflicts;
             #endregion
             }
@@ -319,7 +319,7 @@ namespace Albevan.Diffs
                 useMineBeforeTheirsToolStripMenuItem.Visible = false;
                 useMineToolStripMenuItem.Visible = false;
                 useTheirsServerToolStripMenuItem.Visible = false;
-                useNeiToolStripMenuItem.Visible = false;
+                useNeitherToolStripMenuItem.Visible = false;
                 // This branch also opens cmsConflicts, with only the two use-all items left
                 // visible.
                 menustrip = cmsConflicts;
@@ -426,10 +426,10 @@ namespace Albevan.Diffs
 
         private void useMineBeforeTheirsToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            ResolveUseTheirsBeforeMine();
+            ResolveUseMineBeforeTheirs();
         }
 
-        private void ResolveUseTheirsBeforeMine()
+        private void ResolveUseMineBeforeTheirs()
         {
             // replace the lines in the diffDocument
 

@@ -122,7 +122,7 @@ namespace AlbevanTools.Tests
         [InlineData("useTheirsServerToolStripMenuItem", "i\ni2\nJs\nk\n<<Deleted Range>>\nLl", "1 2 1 0")]
         [InlineData("useMineBeforeTheirsToolStripMenuItem", "i\ni2\nJl\nJs\nk\n<<Deleted Range>>\nLl", "1 2 1 0")]
         [InlineData("useMineAfterTheirsToolStripMenuItem", "i\ni2\nJs\nJl\nk\n<<Deleted Range>>\nLl", "1 2 1 0")]
-        [InlineData("useNeiToolStripMenuItem", "i\ni2\nk\n<<Deleted Range>>\nLl", "1 2 1 0")]
+        [InlineData("useNeitherToolStripMenuItem", "i\ni2\nk\n<<Deleted Range>>\nLl", "1 2 1 0")]
         [InlineData("useAllMineWorkingCopyFileToolStripMenuItem", "i\ni2\nJl\nk\nLl", "0 2 2 0")]
         [InlineData("useAllTheirServerFileToolStripMenuItem", "i\ni2\nJs\nk\nm", "0 2 2 0")]
         public void ConflictActions_ResolveTheConflict(string menuItem, string middle, string counts)
@@ -206,8 +206,8 @@ namespace AlbevanTools.Tests
         [InlineData("a b c", "a b c", "a b c z", 3, "tsmUndoMerge", "a b c", "0 0 0 1", 2, "redoMergeBelowToolStripMenuItem", "a b c z", "0 1 0 0")]
         [InlineData("a b c", "a b c", "b c", 0, "undoMergeAboveToolStripMenuItem", "a b c", "0 0 0 1", 0, "tsmRedoMerge", "b c", "0 1 0 0")]
         [InlineData("a b c", "a b c", "a b", 1, "undoMergeBelowToolStripMenuItem", "a b c", "0 0 0 1", 2, "tsmRedoMerge", "a b", "0 1 0 0")]
-        [InlineData("a b c", "x b c", "y b c", 0, "useNeiToolStripMenuItem", "b c", "0 0 1 0", 0, "undoResolutionAboveToolStripMenuItem", "y x b c", "1 0 0 0")]
-        [InlineData("a b c", "a b x", "a b y", 2, "useNeiToolStripMenuItem", "a b", "0 0 1 0", 1, "undoResolutionBelowToolStripMenuItem", "a b y x", "1 0 0 0")]
+        [InlineData("a b c", "x b c", "y b c", 0, "useNeitherToolStripMenuItem", "b c", "0 0 1 0", 0, "undoResolutionAboveToolStripMenuItem", "y x b c", "1 0 0 0")]
+        [InlineData("a b c", "a b x", "a b y", 2, "useNeitherToolStripMenuItem", "a b", "0 0 1 0", 1, "undoResolutionBelowToolStripMenuItem", "a b y x", "1 0 0 0")]
         public void AChangeAtTheFirstOrLastLine_IsTakenAndPutBack(string baseWords, string local, string server,
             int line, string menuItem, string text, string counts, int backLine, string backMenuItem, string backText, string backCounts)
         {
@@ -227,7 +227,7 @@ namespace AlbevanTools.Tests
         /// After the undo, c (line 3) no longer borders a resolution.
         /// </summary>
         [Theory]
-        [InlineData("a b c d", "a x c d", "a y c d", "useNeiToolStripMenuItem", 1, "undoResolutionAboveToolStripMenuItem", "a\ny\nx\nc\nd")]
+        [InlineData("a b c d", "a x c d", "a y c d", "useNeitherToolStripMenuItem", 1, "undoResolutionAboveToolStripMenuItem", "a\ny\nx\nc\nd")]
         [InlineData("a b c", "a c", "a B c", "useMineToolStripMenuItem", 0, "undoResolutionBelowToolStripMenuItem", "a\nB\n<<No Context Lines>>\nc")]
         public void UndoResolutionOfAGap_ClearsTheMarkOfTheLineBelow(string baseWords, string local, string server,
             string menuItem, int undoLine, string undoMenuItem, string text)
