@@ -391,7 +391,7 @@ namespace Albevan.Diffs
         /// </summary>
         private static void AddOutputMarkers(ScintillaExtra text, DiffDocument doc)
         {
-            string theirs =
+            string mergedAbove =
                 "/* XPM */" +
                 "static char * xmp_data[] = {" +
                 "\"16 16 3 1\"," +
@@ -414,7 +414,7 @@ namespace Albevan.Diffs
                 "\"AAAAAAAAAAAAAAAA\"," +
                 "\"AAAAAAAAAAAAAAAA\"," +
                 "\"AAAAAAAAAAAAAAAA\"};";
-            string mine =
+            string mergedBelow =
                 "/* XPM */" +
                 "static char * xmp_data[] = {" +
                 "\"16 16 3 1\"," +
@@ -462,7 +462,7 @@ namespace Albevan.Diffs
                 "\"AAAAAAAAAAAAAAAA\"," +
                 "\"AAAAAAAAAAAAAAAA\"};";
 
-            string mergedMine =
+            string undoneAbove =
                 "/* XPM */" +
                 "static char * xmp_data[] = {" +
                 "\"16 16 3 1\"," +
@@ -485,7 +485,7 @@ namespace Albevan.Diffs
                 "\"AAAAAAAAAAAAAAAA\"," +
                 "\"AAAAAAAAAAAAAAAA\"," +
                 "\"AAAAAAAAAAAAAAAA\"};";
-            string mergedTheirs =
+            string undoneBelow =
                 "/* XPM */" +
                 "static char * xmp_data[] = {" +
                 "\"16 16 3 1\"," +
@@ -509,7 +509,7 @@ namespace Albevan.Diffs
                 "\"AAAAAAABCBAAAAAA\"," +
                 "\"AAAAAAAABAAAAAAA\"};";
 
-            string similar =
+            string resolvedAbove =
                 "/* XPM */" +
                 "static char * xmp_data[] = {" +
                 "\"16 16 3 1\"," +
@@ -532,7 +532,7 @@ namespace Albevan.Diffs
                 "\"AAAAAAAAAAAAAAAA\"," +
                 "\"AAAAAAAAAAAAAAAA\"," +
                 "\"AAAAAAAAAAAAAAAA\"};";
-            string noMatch =
+            string resolvedBelow =
                 "/* XPM */" +
                 "static char * xmp_data[] = {" +
                 "\"16 16 3 1\"," +
@@ -602,21 +602,21 @@ namespace Albevan.Diffs
 
             // Deletions merged below and above
             text.MarkerDefine(5, MarkerSymbol.Pixmap);
-            text.MarkerDefinePixmap(5, mine);
+            text.MarkerDefinePixmap(5, mergedBelow);
             text.MarkerDefine(6, MarkerSymbol.Pixmap);
-            text.MarkerDefinePixmap(6, theirs);
+            text.MarkerDefinePixmap(6, mergedAbove);
 
             // Conflicts resolved below and above
             text.MarkerDefine(10, MarkerSymbol.Pixmap);
-            text.MarkerDefinePixmap(10, noMatch);
+            text.MarkerDefinePixmap(10, resolvedBelow);
             text.MarkerDefine(11, MarkerSymbol.Pixmap);
-            text.MarkerDefinePixmap(11, similar);
+            text.MarkerDefinePixmap(11, resolvedAbove);
 
             // Merges undone below and above
             text.MarkerDefine(12, MarkerSymbol.Pixmap);
-            text.MarkerDefinePixmap(12, mergedTheirs);
+            text.MarkerDefinePixmap(12, undoneBelow);
             text.MarkerDefine(13, MarkerSymbol.Pixmap);
-            text.MarkerDefinePixmap(13, mergedMine);
+            text.MarkerDefinePixmap(13, undoneAbove);
 
             // Original text, merge undone
             text.MarkerDefine(15, MarkerSymbol.Circle);
@@ -640,9 +640,8 @@ namespace Albevan.Diffs
         /// </summary>
         public static void MarkOutputLine(ScintillaExtra text, Line line, int i)
         {
-            // This local is style 2, the bold highlight style, not the style 1 named conflictStyle
-            // in the loaders.
-            int conflictStyle = 2;
+            // Style 2, the bold highlight style the loaders define.
+            int normalHighlight = 2;
             int markerNormal = 0;
             int markerConflict = 0;
             int startPosition = text.PositionFromLine(i);
@@ -653,14 +652,14 @@ namespace Albevan.Diffs
                     markerNormal = 2;
                     markerConflict = 22;
                     text.StartStyling(startPosition, 0x3F);
-                    text.SetStyling(line.Text.Length, conflictStyle);
+                    text.SetStyling(line.Text.Length, normalHighlight);
                     break;
 
                 case LineState.MergeYours:
                     markerNormal = 3;
                     markerConflict = 23;
                     text.StartStyling(startPosition, 0x3F);
-                    text.SetStyling(line.Text.Length, conflictStyle);
+                    text.SetStyling(line.Text.Length, normalHighlight);
                     break;
 
                 // When one side has no lines, the background uses marker 27 in place of the usual
@@ -669,13 +668,13 @@ namespace Albevan.Diffs
                     markerNormal = 2;
                     markerConflict = 27;
                     text.StartStyling(startPosition, 0x3F);
-                    text.SetStyling(line.Text.Length, conflictStyle);
+                    text.SetStyling(line.Text.Length, normalHighlight);
                     break;
                 case LineState.MergeNoLinesYours:
                     markerNormal = 3;
                     markerConflict = 27;
                     text.StartStyling(startPosition, 0x3F);
-                    text.SetStyling(line.Text.Length, conflictStyle);
+                    text.SetStyling(line.Text.Length, normalHighlight);
                     break;
 
                 case LineState.Resolved:
