@@ -291,15 +291,14 @@ namespace Albevan.Diffs
 
 		private void vsbDocScroller_Scroll(object sender, ScrollEventArgs e)
 		{
-			int oldScroll = e.OldValue;
 			// Scrolling uses the change in value. Going from 10 to 13 scrolls every pane down 3
 			// lines, which keeps them aligned.
-			int newScroll = e.NewValue - oldScroll;
+			int scrollDelta = e.NewValue - e.OldValue;
 
-			this.sciSideLeft.LineScroll(0, newScroll);
-			this.sciSideRight.LineScroll(0, newScroll);
-			this.sciMainLeft.LineScroll(0, newScroll);
-			this.sciMainRight.LineScroll(0, newScroll);
+			this.sciSideLeft.LineScroll(0, scrollDelta);
+			this.sciSideRight.LineScroll(0, scrollDelta);
+			this.sciMainLeft.LineScroll(0, scrollDelta);
+			this.sciMainRight.LineScroll(0, scrollDelta);
 		}
 
 		/// <summary> 

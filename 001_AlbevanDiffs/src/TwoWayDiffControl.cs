@@ -19,7 +19,7 @@ namespace Albevan.Diffs
         private TextBox txtNameLeft;
         private Splitter splitter1;
         private Panel pnlRight;
-        private TextBox txtTextRight;
+        private TextBox txtNameRight;
         private ScintillaExtra sciMainLeft;
         private ScintillaExtra sciSideRight;
         private ScintillaExtra sciMainRight;
@@ -28,7 +28,7 @@ namespace Albevan.Diffs
         /// <summary>
         /// Width of the left text pane divided by that of the right one, restored on resize.
         /// </summary>
-        private float leftToright;
+        private float leftToRight;
 
         protected override void Dispose(bool disposing)
         {
@@ -49,7 +49,7 @@ namespace Albevan.Diffs
             this.sciMainRight = new Albevan.Diffs.ScintillaExtra();
             this.vsbDocScroller = new System.Windows.Forms.VScrollBar();
             this.sciSideRight = new Albevan.Diffs.ScintillaExtra();
-            this.txtTextRight = new System.Windows.Forms.TextBox();
+            this.txtNameRight = new System.Windows.Forms.TextBox();
             this.sciSideLeft = new Albevan.Diffs.ScintillaExtra();
             this.pnlMain.SuspendLayout();
             this.panel1.SuspendLayout();
@@ -127,7 +127,7 @@ namespace Albevan.Diffs
             this.pnlRight.Controls.Add(this.sciMainRight);
             this.pnlRight.Controls.Add(this.vsbDocScroller);
             this.pnlRight.Controls.Add(this.sciSideRight);
-            this.pnlRight.Controls.Add(this.txtTextRight);
+            this.pnlRight.Controls.Add(this.txtNameRight);
             this.pnlRight.Dock = System.Windows.Forms.DockStyle.Right;
             this.pnlRight.Location = new System.Drawing.Point(373, 0);
             this.pnlRight.Name = "pnlRight";
@@ -166,14 +166,14 @@ namespace Albevan.Diffs
             this.sciSideRight.SmartIndentingEnabled = false;
             this.sciSideRight.TabIndex = 1;
             // 
-            // txtTextRight
+            // txtNameRight
             // 
-            this.txtTextRight.Dock = System.Windows.Forms.DockStyle.Top;
-            this.txtTextRight.Location = new System.Drawing.Point(0, 0);
-            this.txtTextRight.Name = "txtTextRight";
-            this.txtTextRight.ReadOnly = true;
-            this.txtTextRight.Size = new System.Drawing.Size(325, 20);
-            this.txtTextRight.TabIndex = 0;
+            this.txtNameRight.Dock = System.Windows.Forms.DockStyle.Top;
+            this.txtNameRight.Location = new System.Drawing.Point(0, 0);
+            this.txtNameRight.Name = "txtNameRight";
+            this.txtNameRight.ReadOnly = true;
+            this.txtNameRight.Size = new System.Drawing.Size(325, 20);
+            this.txtNameRight.TabIndex = 0;
             // 
             // sciSideLeft
             // 
@@ -274,7 +274,7 @@ namespace Albevan.Diffs
             this.sciMainRight.Click += new EventHandler(this.sciMain_Click);
             this.splitter1.SplitterMoved += new SplitterEventHandler(this.splitter1_SplitterMoved);
             this.Resize += new EventHandler(this.TwoWayDiff_Resize);
-            this.leftToright = this.sciMainLeft.Width / (float)this.sciMainRight.Width;
+            this.leftToRight = this.sciMainLeft.Width / (float)this.sciMainRight.Width;
         }
 
         private void sciMainLeft_Modified(object sender, Scintilla.ModifiedEventArgs e)
@@ -287,7 +287,7 @@ namespace Albevan.Diffs
         private void splitter1_SplitterMoved(object sender, SplitterEventArgs e)
         {
             if (!this.isMovingSplitter)
-                this.leftToright = (this.sciMainLeft.Width / (float)this.sciMainRight.Width);
+                this.leftToRight = (this.sciMainLeft.Width / (float)this.sciMainRight.Width);
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace Albevan.Diffs
                 return;
             Console.WriteLine("total {0}, lw={1}, rw={2}", 0, this.sciMainLeft.Width, this.sciMainRight.Width);
             float total = this.sciMainRight.Width + this.sciMainLeft.Width;
-            int lw = (int)(total * this.leftToright / (this.leftToright + 1));
+            int lw = (int)(total * this.leftToRight / (this.leftToRight + 1));
             int rw = (int)total - lw;
 
             Console.WriteLine("total {0}, lw={1}, rw={2}, sp={3}", total, lw, rw, rw + this.sciSideRight.Width - this.splitter1.Width);
@@ -328,7 +328,7 @@ namespace Albevan.Diffs
         public void SetCaptions(string captionLeft, string captionRight)
         {
             this.txtNameLeft.Text = captionLeft;
-            this.txtTextRight.Text = captionRight;
+            this.txtNameRight.Text = captionRight;
         }
 
         /// <summary>
@@ -582,7 +582,7 @@ namespace Albevan.Diffs
             nextLine = currentLine;
             pos = this.sciMainLeft.PositionFromPoint(0, 0);
             startLine = this.sciMainLeft.LineFromPosition(pos);
-            int actualMarker;
+            int topLine;
             // MarkerNext with mask 0xfffe looks for markers 1 to 15, ignoring marker 0. The loop
             // keeps stepping while the marked line found is the one just stepped to, so runs of
             // adjacent marked lines are passed over. It stops at a marked line after a gap, or at
@@ -592,11 +592,11 @@ namespace Albevan.Diffs
 
             this.sciMainLeft.GotoLine(nextLine);
             pos = this.sciMainLeft.PositionFromPoint(0, 0);
-            actualMarker = this.sciMainLeft.LineFromPosition(pos);
+            topLine = this.sciMainLeft.LineFromPosition(pos);
             // If GotoLine scrolled the view down, scroll further by the same distance, capped at
             // 10 lines. With the top line moving from 100 to 104, the view scrolls 4 more, to 108.
-            if (actualMarker > startLine + 10) this.sciMainLeft.LineScroll(0, 10);
-            else if (actualMarker > startLine) this.sciMainLeft.LineScroll(0, actualMarker - startLine);
+            if (topLine > startLine + 10) this.sciMainLeft.LineScroll(0, 10);
+            else if (topLine > startLine) this.sciMainLeft.LineScroll(0, topLine - startLine);
 
 
             // Placing the caret at the start of the target line makes the next Next or Previous
@@ -618,16 +618,16 @@ namespace Albevan.Diffs
             int startLine = this.sciMainLeft.LineFromPosition(pos);
             // Mirror of Next. MarkerPrevious walks upwards, passing over adjacent marked lines,
             // and the extra scroll upwards is capped at 10 lines.
-            int actualMarker;
+            int topLine;
 
             while ((nextLine = this.sciMainLeft.MarkerPrevious(--currentLine, 0xfffe)) > currentLine - 1 && nextLine >= 0) ;
 
 
             this.sciMainLeft.GotoLine(nextLine);
             pos = this.sciMainLeft.PositionFromPoint(0, 0);
-            actualMarker = this.sciMainLeft.LineFromPosition(pos);
-            if (actualMarker < startLine - 10) this.sciMainLeft.LineScroll(0, -10);
-            else if (actualMarker < startLine) this.sciMainLeft.LineScroll(0, actualMarker - startLine);
+            topLine = this.sciMainLeft.LineFromPosition(pos);
+            if (topLine < startLine - 10) this.sciMainLeft.LineScroll(0, -10);
+            else if (topLine < startLine) this.sciMainLeft.LineScroll(0, topLine - startLine);
 
 
             this.sciMainLeft.CurrentPos = this.sciMainLeft.PositionFromLine(nextLine);
@@ -689,7 +689,6 @@ namespace Albevan.Diffs
         /// </summary>
         private void sciMainLeft_NativeScintillaEvent(object sender, Scintilla.NativeScintillaEventArgs e)
         {
-            int code = (int)(e.Msg.LParam) & 0xffff;
             if (!this.isSyncronising)
             {
                 object obj;
@@ -800,8 +799,7 @@ namespace Albevan.Diffs
         private void vsbDocScroller_Scroll(object sender, ScrollEventArgs e)
         {
 
-            int oldValue = e.OldValue;
-            int diffValue = e.NewValue - oldValue;
+            int diffValue = e.NewValue - e.OldValue;
             isSyncronising = true;
             this.sciSideLeft.LineScroll(0, diffValue);
             this.sciSideRight.LineScroll(0, diffValue);
