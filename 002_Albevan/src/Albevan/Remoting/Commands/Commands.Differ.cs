@@ -95,50 +95,50 @@ namespace Albevan.Remoting.Commands
             IEnumerator<string> i1 = repo1.GetFolderItems(path, DifItemType.File).GetEnumerator();
             while (i1.MoveNext())
             {
-                string folder1 = i1.Current;
-                if (!conn.Settings.IsFilePathIncluded(folder1))
+                string file1 = i1.Current;
+                if (!conn.Settings.IsFilePathIncluded(file1))
                 {
-                    checkStack.Add(Path.GetFileName(folder1));
+                    checkStack.Add(Path.GetFileName(file1));
                     continue;
                 }
 
-                string shortname = folder1.Substring(path1.Length);
-                string folder2 = path2 + shortname;
+                string shortname = file1.Substring(path1.Length);
+                string file2 = path2 + shortname;
                 string diffresult;
 
-                if (repo2.FileExists(folder2))
+                if (repo2.FileExists(file2))
                 {
-                    int a = 0, b = 0, c = 0, d = 0;
+                    int headerSum1 = 0, checkSum1 = 0, headerSum2 = 0, checkSum2 = 0;
 
                     try
                     {
-                        using (Stream i2 = repo1.GetFileItemStream(folder1))
-                        using (Stream r2 = repo2.GetFileItemStream(folder2))
+                        using (Stream stream1 = repo1.GetFileItemStream(file1))
+                        using (Stream stream2 = repo2.GetFileItemStream(file2))
                         {
-                            if (r2 == null)
+                            if (stream2 == null)
                             {
                                 diffresult = "FileMissing";
                                 ret = true;
                             }
                             else
-                            using (StreamReader reader1 = new StreamReader(i2))
-                            using (StreamReader reader2 = new StreamReader(r2))
+                            using (StreamReader reader1 = new StreamReader(stream1))
+                            using (StreamReader reader2 = new StreamReader(stream2))
                             {
                                 // write the content to a temp file
-                                string filename1 = string.Format("{0}/{1}.1", tempPath, Path.GetFileName(folder1));
-                                string filename2 = string.Format("{0}/{1}.2", tempPath, Path.GetFileName(folder2));
+                                string filename1 = string.Format("{0}/{1}.1", tempPath, Path.GetFileName(file1));
+                                string filename2 = string.Format("{0}/{1}.2", tempPath, Path.GetFileName(file2));
                                 string text1 = reader1.ReadToEnd(), text2 = reader2.ReadToEnd();
                                 File.WriteAllText(filename1, text1);
                                 File.WriteAllText(filename2, text2);
 
-                                int hr1 = MapFileAndCheckSumA(filename1, ref a, ref b);
-                                int hr2 = MapFileAndCheckSumA(filename2, ref c, ref d);
+                                MapFileAndCheckSumA(filename1, ref headerSum1, ref checkSum1);
+                                MapFileAndCheckSumA(filename2, ref headerSum2, ref checkSum2);
 
                                 string cmdline = "\"" + filename1 + "\" \"" + filename2 + "\" " + switches;
 
                                 // Words in another order give the same checksum, so equal sums are
                                 // confirmed on the text before the files count as the same.
-                                if (b != d || text1 != text2)
+                                if (checkSum1 != checkSum2 || text1 != text2)
                                 {
                                     Process process = new Process();
                                     
@@ -154,7 +154,7 @@ namespace Albevan.Remoting.Commands
                                     {
                                         process.Start();
                                         int fileDiff = process.StandardOutput.ReadToEnd().Length;
-                                        string error = process.StandardError.ReadToEnd();
+                                        process.StandardError.ReadToEnd();
                                         process.WaitForExit();
                                         // diff exits with 2 when it fails; the files then count as
                                         // different, as when it can't be started.
@@ -219,7 +219,7 @@ namespace Albevan.Remoting.Commands
                     }
                 }
 
-                checkStack.Add(Path.GetFileName(folder1));
+                checkStack.Add(Path.GetFileName(file1));
             }
 
             // in case there are files in the second folder not present in the first

@@ -101,8 +101,6 @@ namespace Albevan.Remoting.TeamFoundation
             // any other case difference gives a different hash. An empty path throws here.
             folderPath = folderPath.Substring(0, 1).ToUpper()+folderPath.Substring(1);
 
-            byte[] newByteArray = new byte[folderPath.Length];
-
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             // Base64 can contain '/', which is not allowed in a file name, so it is replaced. '+'
             // and '=' stay. Non-ASCII characters become '?' before hashing, so such paths may
