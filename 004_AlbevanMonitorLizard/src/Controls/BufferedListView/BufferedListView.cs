@@ -39,8 +39,6 @@ namespace Albevan.MonitorLizard.Controls.BufferedListView
 
             rec.X += 1;
             rec.Y += 1;
-            rec.Width = rec.Width;
-            rec.Height = rec.Height;
             // Later drawing is clipped to the cell shifted one pixel right and down, so no cell
             // paints over its neighbour.
             e.Graphics.SetClip(rec);
