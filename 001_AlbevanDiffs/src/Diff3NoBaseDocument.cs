@@ -596,8 +596,7 @@ namespace Albevan.Diffs
                     // local, so the two panes stay aligned.
                     for (int i = 0; i < hunk.ServerRange.LineCount + hunk.BaseRange.LineCount - hunk.LocalRange.LineCount; i++)
                     {
-                        string text = string.Empty;
-                        Line blankLine = new Line(otherDocState, text);
+                        Line blankLine = new Line(otherDocState, string.Empty);
                         Lines.Insert(hunk.LocalRange.To + blanksAdded, blankLine);
                         blanksAdded++;
                     }
@@ -798,8 +797,8 @@ namespace Albevan.Diffs
                         // ordinary merged text.
                         for (int i = hunk.ServerRange.From; i <= hunk.ServerRange.To; i++)
                         {
-                            Line deletedLine = new Line(LineState.None, hunk.ServerLines[i - hunk.ServerRange.From]);
-                            Lines.Insert(hunk.LocalRange.From + blanksAdded, deletedLine);
+                            Line serverLine = new Line(LineState.None, hunk.ServerLines[i - hunk.ServerRange.From]);
+                            Lines.Insert(hunk.LocalRange.From + blanksAdded, serverLine);
                             blanksAdded ++;
                         }
                     }
@@ -834,8 +833,8 @@ namespace Albevan.Diffs
                             // ServerLines is indexed from zero, so i selects the i-th line of the
                             // server block.
                             // The server lines go in before the line that followed the local block.
-                            Line deletedLine = new Line(LineState.None, hunk.ServerLines[i]);
-                            Lines.Insert(hunk.LocalRange.To + blanksAdded, deletedLine);
+                            Line serverLine = new Line(LineState.None, hunk.ServerLines[i]);
+                            Lines.Insert(hunk.LocalRange.To + blanksAdded, serverLine);
                             blanksAdded++;
                         }
                     }
